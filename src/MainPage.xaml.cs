@@ -1,4 +1,3 @@
-using Camera.MAUI;
 using System.Resources;
 using System.Runtime.CompilerServices;
 using System.Security.Cryptography;

@@ -1,4 +1,3 @@
-using MaintenanceLog.ViewModels;
 using System;
 using System.Collections.Generic;
 using Microsoft.Maui;
@@ -12,10 +11,7 @@ using System.Collections.ObjectModel;
 using Microsoft.Maui.Platform;
 using System.Xml.Linq;
 using System.Security.Cryptography;
-using Camera.MAUI.ZXingHelper;
-using Camera.MAUI.ZXing;
 using System.Net.Http;
-using Android;
 
 // Update a selected and non-selected list
 namespace MaintenanceLog.Views

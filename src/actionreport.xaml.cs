@@ -216,8 +216,8 @@ public partial class actionreport : ContentPage
         // Both dates are sent with a midnight time part, and every parameter passes through
         // App.Encrypt before it goes into the query.
         if(m_mode==0)
-            App.mp.CallServerFunctionRetry("GetActionReport?dateFrom=" + App.Encrypt(DateFrom.Date.ToString("yyyy-MM-dd HH:mm:ss")) + 
-                                            "&dateTo=" + App.Encrypt(DateTo.Date.ToString("yyyy-MM-dd HH:mm:ss"))+
+            App.mp.CallServerFunctionRetry("GetActionReport?dateFrom=" + App.Encrypt(DateFrom.Date.Value.ToString("yyyy-MM-dd HH:mm:ss")) + 
+                                            "&dateTo=" + App.Encrypt(DateTo.Date.Value.ToString("yyyy-MM-dd HH:mm:ss"))+
                                             "&clientID=" + App.Encrypt(m_szID), false, this.HandleReturn, true, null, false);
         else
             App.mp.CallServerFunctionRetry("GetActionRequired?clientID=" + App.Encrypt(m_szID), false, this.HandleReturn, true, null, false);

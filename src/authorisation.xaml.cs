@@ -1,10 +1,6 @@
 using Microsoft.Maui;
 using Microsoft.Maui.Layouts;
 using System.Collections.ObjectModel;
-using ZXing.Common;
-using ZXing;
-using CarersClickAndLog;
-using static Camera.MAUI.CameraView;
 using System;
 
 namespace MaintenanceLog.Views;
@@ -185,7 +181,7 @@ public partial class authorisation : ContentPage
     private void Save_Tapped(object sender, EventArgs e)
     {
         string szParams = "";
-        szParams = szParams + "SpAuthorisationDate:::" + DateOccurred.Date.ToString("yyyy-MM-dd ") + TimeOccurred.Time.ToString("hh\\:mm") + ";;;";
+        szParams = szParams + "SpAuthorisationDate:::" + DateOccurred.Date.Value.ToString("yyyy-MM-dd ") + TimeOccurred.Time.Value.ToString("hh\\:mm") + ";;;";
         string itemName = " ";
         if (cbName.SelectedIndex > -1)
         {
@@ -205,7 +201,7 @@ public partial class authorisation : ContentPage
         fullString = fullString + "AddAuthorisation?szSQL=" + App.Encrypt(szParams);
 
         string szComments = "Name: " + itemName + "<br/>";
-        szComments = szComments + "Date: " + DateOccurred.Date.ToString("dd/MM/yyyy ") + TimeOccurred.Time.ToString("hh\\:mm") + "<br/>";
+        szComments = szComments + "Date: " + DateOccurred.Date.Value.ToString("dd/MM/yyyy ") + TimeOccurred.Time.Value.ToString("hh\\:mm") + "<br/>";
         szComments = szComments + "Comments: " + tbComments.Text + "<br/><br/>";
 
         m_dtl.GetValues();

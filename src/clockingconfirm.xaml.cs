@@ -790,26 +790,26 @@ public partial class clockingconfirm : ContentPage
 	}
 	private void Save_Tapped(object sender, EventArgs e)
 	{
-		string dta = FromTimeMo.Time.Hours.ToString() + ":::" + FromTimeMo.Time.Minutes.ToString() + ":::" + lblMoIn.myID.ToString() + ":::" + FromTimeMo.myID.ToString() + ":::" +
-			         ToTimeMo.Time.Hours.ToString() + ":::" + ToTimeMo.Time.Minutes.ToString() + ":::" + lblMoOut.myID.ToString() + ":::" + ToTimeMo.myID.ToString() +
+		string dta = FromTimeMo.Time.Value.Hours.ToString() + ":::" + FromTimeMo.Time.Value.Minutes.ToString() + ":::" + lblMoIn.myID.ToString() + ":::" + FromTimeMo.myID.ToString() + ":::" +
+			         ToTimeMo.Time.Value.Hours.ToString() + ":::" + ToTimeMo.Time.Value.Minutes.ToString() + ":::" + lblMoOut.myID.ToString() + ":::" + ToTimeMo.myID.ToString() +
 					 ":::" + tbMo.Text + ":::" + cbMo.Items[cbMo.SelectedIndex].ToString() + ";;;" +
-					 FromTimeTu.Time.Hours.ToString() + ":::" + FromTimeTu.Time.Minutes.ToString() + ":::" + lblTuIn.myID.ToString() + ":::" + FromTimeTu.myID.ToString() + ":::" +
-					 ToTimeTu.Time.Hours.ToString() + ":::" + ToTimeTu.Time.Minutes.ToString() + ":::" + lblTuOut.myID.ToString() + ":::" + ToTimeTu.myID.ToString() +
+					 FromTimeTu.Time.Value.Hours.ToString() + ":::" + FromTimeTu.Time.Value.Minutes.ToString() + ":::" + lblTuIn.myID.ToString() + ":::" + FromTimeTu.myID.ToString() + ":::" +
+					 ToTimeTu.Time.Value.Hours.ToString() + ":::" + ToTimeTu.Time.Value.Minutes.ToString() + ":::" + lblTuOut.myID.ToString() + ":::" + ToTimeTu.myID.ToString() +
 					 ":::" + tbTu.Text + ":::" + cbTu.Items[cbTu.SelectedIndex].ToString() + ";;;" +
-                     FromTimeWe.Time.Hours.ToString() + ":::" + FromTimeWe.Time.Minutes.ToString() + ":::" + lblWeIn.myID.ToString() + ":::" + FromTimeWe.myID.ToString() + ":::" +
-                     ToTimeWe.Time.Hours.ToString() + ":::" + ToTimeWe.Time.Minutes.ToString() + ":::" + lblWeOut.myID.ToString() + ":::" + ToTimeWe.myID.ToString() +
+                     FromTimeWe.Time.Value.Hours.ToString() + ":::" + FromTimeWe.Time.Value.Minutes.ToString() + ":::" + lblWeIn.myID.ToString() + ":::" + FromTimeWe.myID.ToString() + ":::" +
+                     ToTimeWe.Time.Value.Hours.ToString() + ":::" + ToTimeWe.Time.Value.Minutes.ToString() + ":::" + lblWeOut.myID.ToString() + ":::" + ToTimeWe.myID.ToString() +
 					 ":::" + tbWe.Text + ":::" + cbWe.Items[cbWe.SelectedIndex].ToString() + ";;;" +
-                     FromTimeTh.Time.Hours.ToString() + ":::" + FromTimeTh.Time.Minutes.ToString() + ":::" + lblThIn.myID.ToString() + ":::" + FromTimeTh.myID.ToString() + ":::" +
-                     ToTimeTh.Time.Hours.ToString() + ":::" + ToTimeTh.Time.Minutes.ToString() + ":::" + lblThOut.myID.ToString() + ":::" + ToTimeTh.myID.ToString() +
+                     FromTimeTh.Time.Value.Hours.ToString() + ":::" + FromTimeTh.Time.Value.Minutes.ToString() + ":::" + lblThIn.myID.ToString() + ":::" + FromTimeTh.myID.ToString() + ":::" +
+                     ToTimeTh.Time.Value.Hours.ToString() + ":::" + ToTimeTh.Time.Value.Minutes.ToString() + ":::" + lblThOut.myID.ToString() + ":::" + ToTimeTh.myID.ToString() +
 					 ":::" + tbTh.Text + ":::" + cbTh.Items[cbTh.SelectedIndex].ToString() + ";;;" +
-                     FromTimeFr.Time.Hours.ToString() + ":::" + FromTimeFr.Time.Minutes.ToString() + ":::" + lblFrIn.myID.ToString() + ":::" + FromTimeFr.myID.ToString() + ":::" +
-                     ToTimeFr.Time.Hours.ToString() + ":::" + ToTimeFr.Time.Minutes.ToString() + ":::" + lblFrOut.myID.ToString() + ":::" + ToTimeFr.myID.ToString() +
+                     FromTimeFr.Time.Value.Hours.ToString() + ":::" + FromTimeFr.Time.Value.Minutes.ToString() + ":::" + lblFrIn.myID.ToString() + ":::" + FromTimeFr.myID.ToString() + ":::" +
+                     ToTimeFr.Time.Value.Hours.ToString() + ":::" + ToTimeFr.Time.Value.Minutes.ToString() + ":::" + lblFrOut.myID.ToString() + ":::" + ToTimeFr.myID.ToString() +
 					 ":::" + tbFr.Text + ":::" + cbFr.Items[cbFr.SelectedIndex].ToString() + ";;;" +
-                     FromTimeSa.Time.Hours.ToString() + ":::" + FromTimeSa.Time.Minutes.ToString() + ":::" + lblSaIn.myID.ToString() + ":::" + FromTimeSa.myID.ToString() + ":::" +
-                     ToTimeSa.Time.Hours.ToString() + ":::" + ToTimeSa.Time.Minutes.ToString() + ":::" + lblSaOut.myID.ToString() + ":::" + ToTimeSa.myID.ToString() +
+                     FromTimeSa.Time.Value.Hours.ToString() + ":::" + FromTimeSa.Time.Value.Minutes.ToString() + ":::" + lblSaIn.myID.ToString() + ":::" + FromTimeSa.myID.ToString() + ":::" +
+                     ToTimeSa.Time.Value.Hours.ToString() + ":::" + ToTimeSa.Time.Value.Minutes.ToString() + ":::" + lblSaOut.myID.ToString() + ":::" + ToTimeSa.myID.ToString() +
 					 ":::" + tbSa.Text + ":::" + cbSa.Items[cbSa.SelectedIndex].ToString() + ";;;" +
-                     FromTimeSu.Time.Hours.ToString() + ":::" + FromTimeSu.Time.Minutes.ToString() + ":::" + lblSuIn.myID.ToString() + ":::" + FromTimeSu.myID.ToString() + ":::" +
-                     ToTimeSu.Time.Hours.ToString() + ":::" + ToTimeSu.Time.Minutes.ToString() + ":::" + lblSuOut.myID.ToString() + ":::" + ToTimeSu.myID.ToString() +
+                     FromTimeSu.Time.Value.Hours.ToString() + ":::" + FromTimeSu.Time.Value.Minutes.ToString() + ":::" + lblSuIn.myID.ToString() + ":::" + FromTimeSu.myID.ToString() + ":::" +
+                     ToTimeSu.Time.Value.Hours.ToString() + ":::" + ToTimeSu.Time.Value.Minutes.ToString() + ":::" + lblSuOut.myID.ToString() + ":::" + ToTimeSu.myID.ToString() +
 					 ":::" + tbSu.Text + ":::" + cbSu.Items[cbSu.SelectedIndex].ToString() + ";;;";
 
         string szURL = "ClockingConfirmSave?startweek=" + App.Encrypt(now.ToString("yyyy-MM-dd HH:mm:ss")) + "&data=" + App.Encrypt(dta) + "&empid=" + App.Encrypt(App.mp.szLogID);

@@ -59,11 +59,11 @@ public partial class confirmdate : ContentPage
     {
         // Keeps the last accepted Monday so a rejected pick can be reset to it.
         DateTime d = now;
-        if (DateOccurred.Date.DayOfWeek == DayOfWeek.Monday)
+        if (DateOccurred.Date.Value.DayOfWeek == DayOfWeek.Monday)
         {
             // Only a Monday is accepted and stored; it then becomes the fallback for later
             // rejected picks.
-            now = DateOccurred.Date;
+            now = DateOccurred.Date.Value;
             Navigation.PushAsync(new Views.clockingconfirm(now, this));
         }
         else

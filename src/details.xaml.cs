@@ -264,8 +264,8 @@ public partial class details : ContentPage
         szVals.Clear();
 
         szCols.Add("SpMaintenanceDate");
-        szVals.Add(DateOccurred.Date.ToString("yyyy-MM-dd ") + TimeOccurred.Time.ToString("hh\\:mm"));
-        m_szDate = DateOccurred.Date.ToString("dd/MM/yyyy ") + TimeOccurred.Time.ToString("hh\\:mm");
+        szVals.Add(DateOccurred.Date.Value.ToString("yyyy-MM-dd ") + TimeOccurred.Time.Value.ToString("hh\\:mm"));
+        m_szDate = DateOccurred.Date.Value.ToString("dd/MM/yyyy ") + TimeOccurred.Time.Value.ToString("hh\\:mm");
 
         szCols.Add("SpMaintenanceDescription");
         szVals.Add(tbDescription.Text);

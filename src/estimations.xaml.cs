@@ -1,4 +1,3 @@
-using MaintenanceLog.Classes;
 
 namespace MaintenanceLog.Views;
 

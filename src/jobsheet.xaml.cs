@@ -86,9 +86,9 @@ public partial class jobsheet : ContentPage
 	void Save_Tapped(object sender, EventArgs e)
 	{     
 		string sz = "";
-        sz += "SpJobSheetDate:::" + DateOccurred.Date.ToString("yyyy-MM-dd 00:00:00") + ";;;";
-        sz += "SpJobSheetStart:::" + DateOccurred.Date.ToString("yyyy-MM-dd ") + TimeStart.Time.ToString(@"hh\:mm") + ";;;";
-        sz += "SpJobSheetFinish:::" +  DateOccurred.Date.ToString("yyyy-MM-dd ") +  TimeEnd.Time.ToString(@"hh\:mm") + ";;;";
+        sz += "SpJobSheetDate:::" + DateOccurred.Date.Value.ToString("yyyy-MM-dd 00:00:00") + ";;;";
+        sz += "SpJobSheetStart:::" + DateOccurred.Date.Value.ToString("yyyy-MM-dd ") + TimeStart.Time.Value.ToString(@"hh\:mm") + ";;;";
+        sz += "SpJobSheetFinish:::" +  DateOccurred.Date.Value.ToString("yyyy-MM-dd ") +  TimeEnd.Time.Value.ToString(@"hh\:mm") + ";;;";
         string szName = " ";
 
         if (cbName.SelectedIndex > -1)

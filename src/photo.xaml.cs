@@ -32,7 +32,7 @@ public partial class photo : ContentPage
     async void btnOK_Clicked(object sender, EventArgs e)
     {
         Stream stream = await cameraView.TakePhotoAsync(Camera.MAUI.ImageFormat.JPEG);
-        IImage image = PlatformImage.FromStream(stream);
+        Microsoft.Maui.Graphics.IImage image = PlatformImage.FromStream(stream);
         Stream resizedStream = image.AsStream(Microsoft.Maui.Graphics.ImageFormat.Bmp);
         if (image != null)
         {

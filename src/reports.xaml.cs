@@ -194,13 +194,13 @@ public partial class reports : ContentPage
     void Create_Tapped(System.Object sender, System.EventArgs e)
     {
         sendMail = false;
-        App.mp.CallServerFunctionRetry("GetInspectionReport?dateFrom=" + App.Encrypt(DateFrom.Date.ToString("yyyy-MM-dd HH:mm:ss")) + "&dateTo=" + App.Encrypt(DateTo.Date.ToString("yyyy-MM-dd HH:mm:ss")) + "&clientID=" + App.Encrypt(m_szID) + "&reportType=" + App.Encrypt("Inspection Report (All in range)"), false, HandleReturn, true, "TGetInspectionReport", false);
+        App.mp.CallServerFunctionRetry("GetInspectionReport?dateFrom=" + App.Encrypt(DateFrom.Date.Value.ToString("yyyy-MM-dd HH:mm:ss")) + "&dateTo=" + App.Encrypt(DateTo.Date.Value.ToString("yyyy-MM-dd HH:mm:ss")) + "&clientID=" + App.Encrypt(m_szID) + "&reportType=" + App.Encrypt("Inspection Report (All in range)"), false, HandleReturn, true, "TGetInspectionReport", false);
     }
 
     void CreateEmail_Tapped(System.Object sender, System.EventArgs e)
     {
         sendMail = true;
-        App.mp.CallServerFunctionRetry("GetInspectionReport?dateFrom=" + App.Encrypt(DateFrom.Date.ToString("yyyy-MM-dd HH:mm:ss")) + "&dateTo=" + App.Encrypt(DateTo.Date.ToString("yyyy-MM-dd HH:mm:ss")) + "&clientID=" + App.Encrypt(m_szID) + "&reportType=" + App.Encrypt("Inspection Report (All in range)"), false, HandleReturn, true, "TGetInspectionReport", false);
+        App.mp.CallServerFunctionRetry("GetInspectionReport?dateFrom=" + App.Encrypt(DateFrom.Date.Value.ToString("yyyy-MM-dd HH:mm:ss")) + "&dateTo=" + App.Encrypt(DateTo.Date.Value.ToString("yyyy-MM-dd HH:mm:ss")) + "&clientID=" + App.Encrypt(m_szID) + "&reportType=" + App.Encrypt("Inspection Report (All in range)"), false, HandleReturn, true, "TGetInspectionReport", false);
     }
 
     public bool HandleSaveEmail(string szIn)

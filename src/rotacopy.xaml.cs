@@ -1,5 +1,3 @@
-using MaintenanceLog.ViewModels;
-using MaintenanceLog.Models;
 
 using System;
 using System.Linq;
@@ -67,7 +65,7 @@ public partial class rotacopy : ContentPage
     {
         // Sets the shared rota view's date and refreshes it before popping, so the previous page
         // shows the picked date on return.
-        rotadisplay.rd.m_dt = DateOccurred.Date;
+        rotadisplay.rd.m_dt = DateOccurred.Date.Value;
         rotadisplay.rd.Refresh();
         Navigation.PopAsync();
     }
@@ -90,7 +88,7 @@ public partial class rotacopy : ContentPage
         // yyyy-MM-dd, e.g. 2024-03-05.
         XElement st = new XElement("START", m_st.ToString("yyyy-MM-dd"));
         root.Add(st);
-        XElement nx = new XElement("END", DateOccurred.Date.ToString("yyyy-MM-dd"));
+        XElement nx = new XElement("END", DateOccurred.Date.Value.ToString("yyyy-MM-dd"));
         root.Add(nx);
 
         String u1 = "RotaCopyData?data=" + App.Encrypt(doc.ToString());

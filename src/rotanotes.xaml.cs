@@ -1,4 +1,4 @@
-using MySiteLabel = MaintenanceLog.MySiteLabel;
+using MySiteLabel = MaintenanceLog.Views.MySiteLabel;
 
 namespace MaintenanceLog.Views;
 

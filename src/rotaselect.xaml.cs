@@ -295,14 +295,14 @@ public partial class rotaselect : ContentPage
 			{
 				// cbJob has no fallback. If no group is selected, SelectedIndex is -1 and the
 				// indexing throws.
-				Navigation.PushAsync(new rotadisplay(cbSite.Items[cbSite.SelectedIndex], cbJob.Items[cbJob.SelectedIndex], siteid[cbSite.SelectedIndex], shiftid[cbShift.SelectedIndex-1], jobid[cbJob.SelectedIndex], cbPeriod.Items[cbPeriod.SelectedIndex], cbDisp.Items[cbDisp.SelectedIndex], DateOccurred.Date, this, cbSort.SelectedIndex));
+				Navigation.PushAsync(new rotadisplay(cbSite.Items[cbSite.SelectedIndex], cbJob.Items[cbJob.SelectedIndex], siteid[cbSite.SelectedIndex], shiftid[cbShift.SelectedIndex-1], jobid[cbJob.SelectedIndex], cbPeriod.Items[cbPeriod.SelectedIndex], cbDisp.Items[cbDisp.SelectedIndex], DateOccurred.Date.Value, this, cbSort.SelectedIndex));
 			}
 		}
 		else if(m_nAuthorise == 1)
 		{
 			// The approval view gets "0" as its shift id, because the shift picker is disabled at
 			// this level.
-			Navigation.PushAsync(new rotaauthorise(cbSite.Items[cbSite.SelectedIndex], cbJob.Items[cbJob.SelectedIndex], siteid[cbSite.SelectedIndex], "0", jobid[cbJob.SelectedIndex], cbPeriod.Items[cbPeriod.SelectedIndex], cbDisp.Items[cbDisp.SelectedIndex], DateOccurred.Date, this, cbSort.SelectedIndex));
+			Navigation.PushAsync(new rotaauthorise(cbSite.Items[cbSite.SelectedIndex], cbJob.Items[cbJob.SelectedIndex], siteid[cbSite.SelectedIndex], "0", jobid[cbJob.SelectedIndex], cbPeriod.Items[cbPeriod.SelectedIndex], cbDisp.Items[cbDisp.SelectedIndex], DateOccurred.Date.Value, this, cbSort.SelectedIndex));
 		}
         else
         {
@@ -320,7 +320,7 @@ public partial class rotaselect : ContentPage
                     jobs = jobs + "," + Job;
                 }
             }
-            Navigation.PushAsync(new rotareport(DateOccurred.Date, jobs, this));
+            Navigation.PushAsync(new rotareport(DateOccurred.Date.Value, jobs, this));
         }
     }
 }

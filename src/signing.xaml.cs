@@ -63,7 +63,7 @@ public partial class signing : ContentPage
     {
         string szParams = "";
 
-        szParams += "SpSigningDate:::" + DateOccurred.Date.ToString("yyyy-MM-dd ") + TimeOccurred.Time.ToString(@"hh\:mm") + ";;;";
+        szParams += "SpSigningDate:::" + DateOccurred.Date.Value.ToString("yyyy-MM-dd ") + TimeOccurred.Time.Value.ToString(@"hh\:mm") + ";;;";
 
         string sz = " ";
         if ( cbName.SelectedIndex > -1 )

@@ -99,7 +99,7 @@ namespace MaintenanceLog
             }           
             if (szIn != null)
             {
-                List<string[]> myRows = App.mp.getReturnedRows(szIn);
+                string[][] myRows = App.mp.getReturnedRows(szIn);
                 foreach (string[] ar in myRows)
                 {
                     if (!long.TryParse(ar[0], out long nClientID))
@@ -114,7 +114,7 @@ namespace MaintenanceLog
         {            
             if (szIn != null)
             {
-                List<string[]> myRows = App.mp.getReturnedRows(szIn);
+                string[][] myRows = App.mp.getReturnedRows(szIn);
                 foreach (string[] ar in myRows)
                 {
                     String szRecWhere;
@@ -143,7 +143,7 @@ namespace MaintenanceLog
             }
             if (szIn != null)
             {
-                List<string[]> myRows = App.mp.getReturnedRows(szIn);
+                string[][] myRows = App.mp.getReturnedRows(szIn);
                 foreach (string[] ar in myRows)
                 {
                     App.mp.CallServerFunctionRetry("CMInspectionItemsFilled?nID=0&nEvalID=" + ar[1], false, HandleNothing, true, "TCMInspectionItemsFilled" + ar[1], false);
@@ -162,7 +162,7 @@ namespace MaintenanceLog
             }
             if (szIn != null)
             {
-                List<string[]> myRows = App.mp.getReturnedRows(szIn);
+                string[][] myRows = App.mp.getReturnedRows(szIn);
                 foreach (string[] ar in myRows)
                 {
                     App.mp.CallServerFunctionRetry("CMEstimationItems?nID=0&nEvalID=" + ar[1], false, HandleNothing, true, "TCMEstimationItems" + ar[1], false);

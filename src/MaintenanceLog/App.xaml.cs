@@ -13,7 +13,6 @@ using Microsoft.Maui.Graphics;
 using System.Security.Cryptography;
 using System.Text;
 using System.Security;
-using Camera.MAUI;
 using System.Xml.Serialization;
 using Microsoft.Maui.Layouts;
 
@@ -457,7 +456,7 @@ namespace MaintenanceLog
         }
 
 
-        public async void CallServerFunctionRetry(string szFunction, bool bSend, Func<string, bool> HandleOutput, bool bDecrypt, string SaveName, bool offline)
+        public async void CallServerFunctionRetry(string szFunction, bool bSend, Func<string, bool> HandleOutput, bool bDecrypt = false, string SaveName = null, bool offline = false)
         {
             bool bFail = false;
             // Not strictly offline but if the phone is pretty much offline we wish to go ahead and avoid the connection timeout it doesn't actuallt know anything about
