@@ -140,7 +140,7 @@ public partial class import : ContentPage
 
             try
             {
-                string url = "http://ftp1.sytavan.co.uk/RegistrationService/Customer.asmx/GetTabletSetupEx?ID=" + szCode;
+                string url = "http://" + Preferences.Default.Get("RegistrationServer", "ftp1.sytavan.co.uk") + "/RegistrationService/Customer.asmx/GetTabletSetupEx?ID=" + szCode;
                 int pos = url.IndexOf('?');
                 string parameterString = url;
                 string reqParams = "";

@@ -1,0 +1,24 @@
+using System.Xml.Linq;
+
+namespace GPSService;
+
+// estimations: cards, their items and options, and the quantities saved for a site
+public partial class Functions
+{
+    public string CMEstimations(Request r) => r.Server.Rows("select NAME, REF from estimation_cards order by NAME");
+
+    public string CMEstimationItems(Request r)
+    {
+        string site = r.P("nID"), card = r.P("nEvalID");
+        List<string[]> last = r.Server.Query("select DATE, NAME from estimation_saves where SITEID=$1 and CARDREF=$2", site, card);
+        XElement root = new XElement("ITEMS", new XElement("DATE", last.Count > 0 ? last[0][0] : ""), new XElement("NAME", last.Count > 0 ? last[0][1] : ""));
+        foreach (string[] item in r.Server.Query("select ID, DESCRIPTION from estimation_items where CARDREF=$1 order by WEIGHT, ID", card))
+        {
+            root.Add(new XElement("ITEM", new XAttribute("ID", item[0]), new XAttribute("EVALID", card), new XAttribute("DESCRIPTION", item[1]),
+                new XElement("OPTIONS", r.Server.Query("select o.OPTIONID, o.DESCRIPTION, o.MULTIPLIER, coalesce(q.QUANTITY, 0) from estimation_options o " +
+                    "left join estimation_quantities q on q.OPTIONID=o.OPTIONID and q.SITEID=$2 where o.ITEMID=$1 order by o.OPTIONID", item[0], site)
+                    .Select(o => new XElement("OPTION", new XAttribute("OPTIONID", o[0]), new XAttribute("DESCRIPTION", o[1]), new XAttribute("MULTIPLIER", o[2]), new XAttribute("VALUE", o[3]))))));
+        }
+        return root.ToString(SaveOptions.DisableFormatting);
+    }
+}

@@ -1,0 +1,10 @@
+namespace GPSService;
+
+// the app's own SQL: reads run as they are, record lists stored in the template table named
+public partial class Functions
+{
+    public string GetSQLData(Request r) => r.Server.Rows(r.E("szSQL"));
+
+    [Plain]
+    public string AddSQLData(Request r) => r.Server.Insert("template_" + int.Parse(r.P("TID")), r.E("szSQL")).ToString();
+}
