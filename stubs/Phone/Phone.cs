@@ -585,7 +585,16 @@ public class Phone : IDisposable
         public override void Post(SendOrPostCallback d, object state)
         {
             Interlocked.Increment(ref m_queued);
-            if (!m_queue.TryAdd(() => d(state)))
+            bool added = false;
+            try
+            {
+                added = m_queue.TryAdd(() => d(state));
+            }
+            catch (InvalidOperationException)
+            {
+                // the phone was closed (Stop): a late continuation of the app is dropped
+            }
+            if (!added)
                 Interlocked.Decrement(ref m_queued);
         }
 
