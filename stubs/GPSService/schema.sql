@@ -27,7 +27,8 @@ create table if not exists template_60168 (DOC_ID integer primary key, SpRiskAss
 create table if not exists template_60170 (DOC_ID integer primary key, ClnLocationDescription text, ClnLocationNotes text, ClnLocationProfileID integer, ClnLocationClientID integer);
 create table if not exists template_60171 (DOC_ID integer primary key, ClnItemDescription text, ClnItemNotes text, ClnItemPeriod text, ClnItemPeriodUnit text,
     ClnItemProfileID integer, ClnItemWeight integer);
-create table if not exists template_60172 (DOC_ID integer primary key, ClnActionTime text, ClnActionLocationID integer, ClnActionItemID integer);
+create table if not exists template_60172 (DOC_ID integer primary key, ClnActionTime text, ClnActionLocationID integer, ClnActionItemID integer, ClnActionStaffName text,
+    ClnActionComments text, ClnActionImages text);
 create table if not exists template_60173 (DOC_ID integer primary key, ClnLocationPictureImage text, ClnLocationPictureRefId integer);
 
 -- the service: its version; users (PASSWORD as typed, DID = template_1006 DOC_ID) and the permissions of their sets
