@@ -104,7 +104,9 @@ public partial class inspections : ContentPage
     {
         if (szIn != null)
         {
-            szInspectionRows = App.mp.getReturnedRows(szIn);
+            // Only the types that pass the site filter, as the picker lists them, so the picker index
+            // reads the right row.
+            szInspectionRows = App.mp.getReturnedRows(szIn).Where(s => szInspectionFilterRows.Any(f => (s[1] == f[1]) && (m_szID == f[0]))).ToArray();
 
             int i = 0;
 
