@@ -57,3 +57,5 @@ create table if not exists estimation_items (ID integer primary key, CARDREF int
 create table if not exists estimation_options (OPTIONID integer primary key, ITEMID integer, DESCRIPTION text, MULTIPLIER real default 1);
 create table if not exists estimation_quantities (SITEID integer, OPTIONID integer, QUANTITY integer, primary key (SITEID, OPTIONID));
 create table if not exists estimation_saves (SITEID integer, CARDREF integer, DATE text, NAME text, primary key (SITEID, CARDREF));
+-- photos of an inspection's answers (by SAVEDROPID)
+create table if not exists inspection_photos (ID integer primary key, SAVEDROPID integer, IMAGE text);
