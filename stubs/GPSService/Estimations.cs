@@ -21,4 +21,28 @@ public partial class Functions
         }
         return root.ToString(SaveOptions.DisableFormatting);
     }
+
+    // Items: "itemId:::optionId:::quantity::: ;;;" per option shown
+    public string CMSaveEstimate(Request r)
+    {
+        string site = r.P("nID");
+        foreach (string row in r.E("Items").Split(";;;", StringSplitOptions.RemoveEmptyEntries))
+        {
+            string[] c = row.Split(":::");
+            r.Server.Execute("insert or replace into estimation_quantities (SITEID, OPTIONID, QUANTITY) values ($1, $2, $3)", site, c[1], c[2]);
+        }
+        r.Server.Execute("insert or replace into estimation_saves (SITEID, CARDREF, DATE, NAME) values ($1, $2, $3, $4)", site, r.P("CardRef"), r.E("Date"), r.E("StaffName"));
+        return "OK";
+    }
+
+    // the quantities saved for a site, with their multipliers
+    public string GetEstimationReport(Request r)
+    {
+        XElement table = new XElement("table", Report("Card", "Item", "Option", "Quantity", "Multiplier", "Total"));
+        foreach (string[] q in r.Server.Query("select c.NAME, i.DESCRIPTION, o.DESCRIPTION, q.QUANTITY, o.MULTIPLIER, q.QUANTITY*o.MULTIPLIER from estimation_quantities q " +
+            "join estimation_options o on o.OPTIONID=q.OPTIONID join estimation_items i on i.ID=o.ITEMID join estimation_cards c on c.REF=i.CARDREF " +
+            "where q.SITEID=$1 and q.QUANTITY>0 order by c.NAME, i.WEIGHT, i.ID, o.OPTIONID", r.E("clientID")))
+            table.Add(Report(q));
+        return new XElement("body", table).ToString(SaveOptions.DisableFormatting);
+    }
 }

@@ -26,4 +26,65 @@ public partial class Functions
         }
         return root.ToString(SaveOptions.DisableFormatting);
     }
+
+    // the inspections of a type done at a site, newest first
+    public string CMInspectionsCompleted(Request r) =>
+        new XElement("ITEMS", r.Server.Query("select DID, CREATED, STAFF, CLOSED from inspections where SITEID=$1 and TYPEID=$2 order by CREATED desc, DID desc", r.P("nID"), r.P("nEvalID"))
+            .Select(i => new XElement("ITEM", new XAttribute("DID", i[0]), new XAttribute("DATE", i[1]), new XAttribute("STAFF", i[2]), new XAttribute("CLOSED", i[3])))).ToString(SaveOptions.DisableFormatting);
+
+    public string CMInspectionNew(Request r)
+    {
+        NewInspection(r);
+        return "OK";
+    }
+
+    // a new inspection with a blank answer (its own SAVEDROPID) for every question of its type
+    static long NewInspection(Request r)
+    {
+        r.Server.Execute("insert into inspections (SITEID, TYPEID, CREATED, STAFF) values ($1, $2, $3, $4)", r.P("nNameID"), r.P("nEvalID"), r.P("phonetime"), r.E("name"));
+        long did = long.Parse(r.Server.Query("select last_insert_rowid()")[0][0]);
+        r.Server.Execute("insert into inspection_answers (DID, ITEMID) select $1, ID from inspection_items where TYPEID=$2", did, r.P("nEvalID"));
+        return did;
+    }
+
+    // the answers of an inspection (one sent off-line without one creates it); nClose 1 closes it
+    public string CMInspectionSave(Request r)
+    {
+        object did = r.P("nSaveID");
+        if (r.Server.Query("select DID from inspections where DID=$1", did).Count == 0)
+            did = NewInspection(r);
+        foreach (string row in r.P("EvalItems").Split(";;;", StringSplitOptions.RemoveEmptyEntries))
+        {
+            string[] c = row.Split(":::").Select(Server.Decrypt).ToArray();
+            object option = c[3] == "" ? null : c[3];
+            if (r.Server.Execute("update inspection_answers set VALUE=$3, OPTIONID=$4 where DID=$1 and ITEMID=$2", did, c[2], c[1], option) == 0)
+                r.Server.Execute("insert into inspection_answers (DID, ITEMID, VALUE, OPTIONID) values ($1, $2, $3, $4)", did, c[2], c[1], option);
+        }
+        r.Server.Execute("update inspections set CLOSED=$2, LASTDATE=$3, LASTSTAFF=$4 where DID=$1", did, r.P("nClose"), r.P("phonetime"), r.E("name"));
+        return "OK";
+    }
+
+    // photos of one answer (SAVEDROPID)
+    public string GetInspectionPhotos(Request r) => r.Server.Rows("select ID, IMAGE from inspection_photos where SAVEDROPID=$1 order by ID", r.E("ItemID"));
+
+    public string SaveInspectionPhotos(Request r)
+    {
+        r.Server.Execute("insert into inspection_photos (SAVEDROPID, IMAGE) values ($1, $2)", r.E("ItemID"), r.E("Image"));
+        return "OK";
+    }
+
+    // every answer of the site's inspections created from dateFrom to the end of dateTo's day
+    public string GetInspectionReport(Request r)
+    {
+        XElement table = new XElement("table", Report("Date", "Inspection", "Staff", "Closed", "Question", "Answer"));
+        foreach (string[] a in r.Server.Query("select i.CREATED, t.NAME, i.STAFF, case i.CLOSED when 1 then 'Yes' else 'No' end, q.DESCRIPTION, coalesce(o.DESCRIPTION, a.VALUE) " +
+            "from inspections i join inspection_types t on t.ID=i.TYPEID join inspection_answers a on a.DID=i.DID join inspection_items q on q.ID=a.ITEMID " +
+            "left join inspection_options o on o.ID=a.OPTIONID where i.SITEID=$1 and i.CREATED>=$2 and i.CREATED<date($3, '+1 day') order by i.CREATED, i.DID, q.WEIGHT, q.ID",
+            r.E("clientID"), r.E("dateFrom"), r.E("dateTo")))
+            table.Add(Report(a));
+        return new XElement("body", table).ToString(SaveOptions.DisableFormatting);
+    }
+
+    // a report row
+    static XElement Report(params string[] cells) => new XElement("tr", cells.Select(c => new XElement("td", c)));
 }
