@@ -9,3 +9,26 @@ insert into set_areas (SETID, AREASDESCRIPTION, VALUE) values (1, 'Buildings', '
 insert into jobfunctions (JOBFUNCTIONID, JOBFUNCTIONNAME) values (4, 'Cleaner');
 insert into set_jobfunctions (SETID, JOBFUNCTIONID, VALUE) values (1, 4, 1);
 insert into set_pda (SETID, NAME, VALUE) values (1, 'Rota', 1);
+
+-- inspections and estimations: two sites (QR codes SITE-RIV, SITE-OAK); Fire Safety at both, Cleaning
+-- Audit at Riverside House only; a closed Fire Safety inspection with a photo; an Office card
+insert into template_1005 (CAREROOMSNAME, CAREROOMSContact1Address1, CAREROOMSContact1Town, CAREROOMSContact1Postcode, CAREROOMSContact1Name,
+    CAREROOMSContact1Telephone, CAREROOMSAllergy, CAREROOMSQRCODE) values
+    ('Riverside House', '12 River Lane', 'Leeds', 'LS1 4AB', 'Mary Jones', '0113 496 0001', 'Keys at reception', 'SITE-RIV'),
+    ('Oak Court', '3 Oak Road', 'York', 'YO1 7HH', 'Tom Brown', '01904 496002', '', 'SITE-OAK');
+insert into template_60029 (AlarmsEmailSettingType, AlarmsEmailSettingTo) values ('5', 'manager@example.com');
+insert into inspection_types (ID, NAME) values (1, 'Fire Safety'), (2, 'Cleaning Audit');
+insert into inspection_sites (SITEID, TYPEID) select DOC_ID, 1 from template_1005 where CAREROOMSQRCODE in ('SITE-RIV', 'SITE-OAK');
+insert into inspection_sites (SITEID, TYPEID) select DOC_ID, 2 from template_1005 where CAREROOMSQRCODE='SITE-RIV';
+insert into inspection_items (ID, TYPEID, DESCRIPTION, DROPDOWN, WEIGHT) values (1, 1, 'Fire exits clear', 1, 1), (2, 1, 'Extinguishers checked', 1, 2),
+    (3, 1, 'Notes', 0, 3), (4, 2, 'Floors', 1, 1), (5, 2, 'Comments', 0, 2);
+insert into inspection_options (ID, ITEMID, DESCRIPTION) values (1, 1, 'Yes'), (2, 1, 'No'), (3, 2, 'Yes'), (4, 2, 'No'), (5, 4, '1'), (6, 4, '2'), (7, 4, '3');
+insert into inspections (DID, SITEID, TYPEID, CREATED, STAFF, CLOSED, LASTDATE, LASTSTAFF)
+    select 1, DOC_ID, 1, '2025-01-06 09:30:00', 'jsmith', 1, '2025-01-06 10:00:00', 'jsmith' from template_1005 where CAREROOMSQRCODE='SITE-RIV';
+insert into inspection_answers (SAVEDROPID, DID, ITEMID, VALUE, OPTIONID) values (1, 1, 1, '', 1), (2, 1, 2, '', 4), (3, 1, 3, 'Two extinguishers due for service', null);
+insert into inspection_photos (SAVEDROPID, IMAGE) values (2, '/9j/4AAQSkZJRgABAQAAAQABAAD/2wBDAAEBAQEBAQEBAQEBAQEBAQEBAQEBAQEBAQEBAQEBAQEBAQEBAQEBAQEBAQEBAQEBAQEBAQEBAQEBAQEBAQEBAQH/wAALCAAIAAgBAREA/8QAFAABAAAAAAAAAAAAAAAAAAAAAP/EABQQAQAAAAAAAAAAAAAAAAAAAAD/2gAIAQEAAD8AP//Z');
+insert into estimation_cards (REF, NAME) values (1, 'Office Cleaning');
+insert into estimation_items (ID, CARDREF, DESCRIPTION, WEIGHT) values (1, 1, 'Desks', 1), (2, 1, 'Windows', 2);
+insert into estimation_options (OPTIONID, ITEMID, DESCRIPTION, MULTIPLIER) values (1, 1, 'Small', 0.5), (2, 1, 'Large', 1), (3, 2, 'Inside', 0.25), (4, 2, 'Outside', 0.5);
+insert into estimation_quantities (SITEID, OPTIONID, QUANTITY) select DOC_ID, 2, 4 from template_1005 where CAREROOMSQRCODE='SITE-RIV';
+insert into estimation_saves (SITEID, CARDREF, DATE, NAME) select DOC_ID, 1, '2025-01-06 11:00:00', 'jsmith' from template_1005 where CAREROOMSQRCODE='SITE-RIV';
