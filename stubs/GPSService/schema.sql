@@ -57,3 +57,6 @@ create table if not exists estimation_items (ID integer primary key, CARDREF int
 create table if not exists estimation_options (OPTIONID integer primary key, ITEMID integer, DESCRIPTION text, MULTIPLIER real default 1);
 create table if not exists estimation_quantities (SITEID integer, OPTIONID integer, QUANTITY integer, primary key (SITEID, OPTIONID));
 create table if not exists estimation_saves (SITEID integer, CARDREF integer, DATE text, NAME text, primary key (SITEID, CARDREF));
+
+-- risk-assessment files: the template_20062 card, the file's path on the service's machine and its content
+create table if not exists risk_attachments (CARDID integer, PATH text, CONTENT blob);
