@@ -84,6 +84,9 @@ public partial class services : ContentPage
             {
                 for (int s = 0; s < szServicesRows.Length; s++)
                 {
+                    if (s > 0)
+                        layout.RowDefinitions.Add(new RowDefinition());
+
                     MyButton mybBtn = new MyButton();
                     mybBtn.Clicked += NameText_Clicked;
                     mybBtn.Text = szServicesRows[s][0];
@@ -107,16 +110,16 @@ public partial class services : ContentPage
 
                     layout.Children.Add(mybDate);
                     Grid.SetColumn(mybDate, 0);
-                    Grid.SetRow(mybDate, 0);
+                    Grid.SetRow(mybDate, s);
 
 
                     layout.Children.Add(mybID);
                     Grid.SetColumn(mybID, 1);
-                    Grid.SetRow(mybID, 0);
+                    Grid.SetRow(mybID, s);
 
                     layout.Children.Add(mybBtn);                  
                     Grid.SetColumn(mybBtn, 2);
-                    Grid.SetRow(mybBtn, 0);
+                    Grid.SetRow(mybBtn, s);
                   
                 }
             }
@@ -139,6 +142,9 @@ public partial class services : ContentPage
     {
         if (m_view != null)
         {
+            int nRow = m_view.Children.Count / 3;
+            if (nRow > 0)
+                m_view.RowDefinitions.Add(new RowDefinition());
 
             MyButton mybBtn = new MyButton();
             mybBtn.Clicked += NameText_Clicked;
@@ -163,18 +169,16 @@ public partial class services : ContentPage
 
             m_view.Children.Add(mybDate);
             Grid.SetColumn(mybDate, 0);
-            Grid.SetRow(mybDate, 0);
+            Grid.SetRow(mybDate, nRow);
 
 
             m_view.Children.Add(mybID);
             Grid.SetColumn(mybID, 1);
-            Grid.SetRow(mybID, 0);
+            Grid.SetRow(mybID, nRow);
 
             m_view.Children.Add(mybBtn);
             Grid.SetColumn(mybBtn, 2);
-            Grid.SetRow(mybBtn, 0);
-
-            mainPanel.Children.Add(m_view);
+            Grid.SetRow(mybBtn, nRow);
 
             myscroll.InvalidateMeasure();
         }
