@@ -269,7 +269,7 @@ public partial class details : ContentPage
 
         szCols.Add("SpMaintenanceDescription");
         szVals.Add(tbDescription.Text);
-        if (tbDescription.Text == "")
+        if (String.IsNullOrEmpty(tbDescription.Text))
         {
             bOK = false;
         }
