@@ -201,6 +201,7 @@ namespace MaintenanceLog
             }
 
 
+            PassFunction(szIn => FileSystem.CacheDirectory);
 
             SetMainPage();
         }
