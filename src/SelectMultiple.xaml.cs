@@ -160,7 +160,7 @@ namespace MaintenanceLog.Views
 								else if (Device.RuntimePlatform == "WinUI")
 									szFile = App.mp.m_HandleOutput("") + "\\" + szData[0][1].Substring(nPos + 1, szData[0][1].Length - nPos - 1);
 								else
-									szFile = App.mp.m_HandleOutput("") + "\\" + szData[0][1].Substring(nPos + 1, szData[0][1].Length - nPos - 1);
+									szFile = App.mp.m_HandleOutput("") + "/" + szData[0][1].Substring(nPos + 1, szData[0][1].Length - nPos - 1);
 								// Column 0 of the first returned row holds the hex-encoded file
 								// content, and column 1 holds its path.
 								File.WriteAllBytes(szFile, LoadImage(szData[0][0]));
