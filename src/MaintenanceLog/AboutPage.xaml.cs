@@ -173,10 +173,10 @@ namespace MaintenanceLog
         void SendOfflineData_Tapped(Object sender, EventArgs e)
         {
             bool bNothing = true;         
+            nUpCount = 0;
             if (Preferences.Default.ContainsKey("AddIncident") && Preferences.Default.Get<String>("AddIncident", "") != "")
             {
                 bNothing = false;
-                nUpCount = 0;
                 // get the individual appointment sets
                 String szAddIncident = Preferences.Default.Get<String>("AddIncident", "");
                 int nInd = 0, nLast = 0;
@@ -192,7 +192,6 @@ namespace MaintenanceLog
             if (Preferences.Default.ContainsKey("AddRota") && Preferences.Default.Get<String>("AddRota", "") != "")
             {
                 bNothing = false;
-                nUpCount = 0;
                 // get the individual appointment sets
                 String szAddRota = Preferences.Default.Get<String>("AddRota", "");
                 int nInd = 0, nLast = 0;
@@ -212,7 +211,6 @@ namespace MaintenanceLog
             if (Preferences.Default.ContainsKey("SaveInspection") && Preferences.Default.Get<String>("SaveInspection", "") != "")
             {
                 bNothing = false;
-                nUpCount = 0;
                 String szSaveInspection = Preferences.Default.Get<String>("SaveInspection", "");
                 int nInd = 0, nLast = 0;
                 List<String> myMessages = new List<String>();
@@ -231,7 +229,6 @@ namespace MaintenanceLog
             if (Preferences.Default.ContainsKey("SaveEstimation") && Preferences.Default.Get<String>("SaveEstimation", "") != "")
             {
                 bNothing = false;
-                nUpCount = 0;
                 String szSaveEstimation = Preferences.Default.Get<String>("SaveEstimation", "");
                 int nInd = 0, nLast = 0;
                 List<String> myMessages = new List<String>();
@@ -250,7 +247,6 @@ namespace MaintenanceLog
             if (Preferences.Default.ContainsKey("SaveAction") && Preferences.Default.Get<String>("SaveAction", "") != "")
             {
                 bNothing = false;
-                nUpCount = 0;
                 String szSaveAction = Preferences.Default.Get<String>("SaveAction", "");
                 int nInd = 0, nLast = 0;
                 List<String> myMessages = new List<String>();
