@@ -38,3 +38,12 @@ insert into estimation_items (ID, CARDREF, DESCRIPTION, WEIGHT) values (1, 1, 'D
 insert into estimation_options (OPTIONID, ITEMID, DESCRIPTION, MULTIPLIER) values (1, 1, 'Small', 0.5), (2, 1, 'Large', 1), (3, 2, 'Inside', 0.25), (4, 2, 'Outside', 0.5);
 insert into estimation_quantities (SITEID, OPTIONID, QUANTITY) select DOC_ID, 2, 4 from template_1005 where CAREROOMSQRCODE='SITE-RIV';
 insert into estimation_saves (SITEID, CARDREF, DATE, NAME) select DOC_ID, 1, '2025-01-06 11:00:00', 'jsmith' from template_1005 where CAREROOMSQRCODE='SITE-RIV';
+-- maintenance: a location, a role, a risk assessment with its file, e-mail settings for Buildings and one open request
+insert into template_20021 (LocationDescription) values ('Boiler Room');
+insert into template_60134 (SpRoleDescription) values ('Supervisor');
+insert into template_20062 (DOC_ID, CardNamesName, CardNamesType) values (3, 'Working at Height', 'Home');
+insert into risk_attachments (CARDID, PATH, CONTENT) values (3, 'C:\Files\height.txt', 'Use a ladder with a second person holding it.');
+insert into template_60029 (AlarmsEmailSettingType, AlarmsEmailSettingAlarm, AlarmsEmailSettingArea, AlarmsEmailSettingTo) values ('', 'Maintenance Request', '', '');
+insert into template_60029 (AlarmsEmailSettingType, AlarmsEmailSettingAlarm, AlarmsEmailSettingArea, AlarmsEmailSettingTo) values ('5', 'Maintenance Request', 'Buildings', 'facilities@example.com');
+insert into template_60132 (SpMaintenanceNameOfService, SpMaintenanceDate, SpMaintenanceLocation, SpMaintenanceReportingStaff, SpMaintenanceDescription, SpMaintenanceCQCRequirement)
+    values ('Buildings', '2026-01-05 09:30', 'Boiler Room', 'Smith, John', 'Boiler pressure low', 1);

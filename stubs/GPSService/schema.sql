@@ -60,3 +60,6 @@ create table if not exists estimation_quantities (SITEID integer, OPTIONID integ
 create table if not exists estimation_saves (SITEID integer, CARDREF integer, DATE text, NAME text, primary key (SITEID, CARDREF));
 -- photos of an inspection's answers (by SAVEDROPID)
 create table if not exists inspection_photos (ID integer primary key, SAVEDROPID integer, IMAGE text);
+
+-- risk-assessment files: the template_20062 card, the file's path on the service's machine and its content
+create table if not exists risk_attachments (CARDID integer, PATH text, CONTENT blob);
