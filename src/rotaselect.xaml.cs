@@ -39,8 +39,8 @@ public partial class rotaselect : ContentPage
                 Jobs.Add(saveString.Substring(oldDelimeter2, delimeter2 - oldDelimeter2));
                 oldDelimeter2 = delimeter2+3;
             }
-            // The queue is emptied before the commands are sent. HandleSave ignores the reply, so
-            // a send that fails is not queued again.
+            // The queue is emptied before the commands are sent; a send that fails again is queued
+            // again by CallServerFunctionRetry.
             Preferences.Default.Set("AddRota", "");
             foreach (string APCommand in Jobs)
             {

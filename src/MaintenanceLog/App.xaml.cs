@@ -537,6 +537,7 @@ namespace MaintenanceLog
                     }
                     else if (szFunction.Length >= 14 && szFunction.Substring(0, 14) == "RotaChangeData")
                     {
+                        Preferences.Default.Set("AddRota", Preferences.Default.Get("AddRota", "") + szFunction + ";;;");
                         HandleOutput(null);
                     }
                     else
@@ -622,6 +623,7 @@ namespace MaintenanceLog
                 }
                 else if (szFunction.Length >= 14 && szFunction.Substring(0, 14) == "RotaChangeData")
                 {
+                    Preferences.Default.Set("AddRota", Preferences.Default.Get("AddRota", "") + szFunction + ";;;");
                     HandleOutput(null);
                 }
                 else
