@@ -536,6 +536,9 @@ public class Phone : IDisposable
             detail += " (" + input.Placeholder + ")";
         if (element is View view && view.GestureRecognizers.OfType<TapGestureRecognizer>().Any())
             detail += " (tap)";
+        // a label's background, where pages mark a row's state with it
+        if (element is Label shaded && shaded.BackgroundColor != null && !shaded.BackgroundColor.Equals(Colors.White))
+            detail += " (" + (typeof(Colors).GetFields().FirstOrDefault(f => shaded.BackgroundColor.Equals(f.GetValue(null)))?.Name ?? shaded.BackgroundColor.ToArgbHex()) + ")";
         if (element is VisualElement visual && !visual.IsEnabled)
             detail += " [off]";
         return kind + (text == null ? "" : " \"" + text.Replace("\r", "").Replace("\n", "\\n") + "\"") + detail;
