@@ -57,3 +57,14 @@ create table if not exists estimation_items (ID integer primary key, CARDREF int
 create table if not exists estimation_options (OPTIONID integer primary key, ITEMID integer, DESCRIPTION text, MULTIPLIER real default 1);
 create table if not exists estimation_quantities (SITEID integer, OPTIONID integer, QUANTITY integer, primary key (SITEID, OPTIONID));
 create table if not exists estimation_saves (SITEID integer, CARDREF integer, DATE text, NAME text, primary key (SITEID, CARDREF));
+
+-- rota: standard shifts (start and end as quarter-hour slots 0..96), absences, and the roster: per employee (template_1006) and day
+-- (yyyy-MM-dd) a shift at a site (template_1005) for a work group (jobfunctions), or an absence; authorised times, ticks and notes,
+-- and the user NAME who rostered it (LASTUSER)
+create table if not exists rota_shifts (SHIFTID integer primary key, SHIFTNAME text, STTIME integer, ENTIME integer);
+create table if not exists rota_absences (ABSENCEID integer primary key, ABSENCENAME text);
+create table if not exists rota (DOC_ID integer primary key, EMPLOYEEID integer, DATE text, SITEID integer, JOBID integer, SHIFTID integer, ABSENCEID integer,
+    ABSENCEREASON text default '', STTIME integer default 0, ENTIME integer default 0, AUTHORISED integer default 0, SEEN integer default 0,
+    STAUTHORISE integer default 0, ENAUTHORISE integer default 0, NOTES text default '', LASTUSER text default '');
+-- clockings go to template_1001: the Staff ID typed on the phone (MultiQRAndLocate buttonID) is the employee's template_1006 DOC_ID,
+-- the QR code scanned a site's template_1005 CAREROOMSQRCODE
