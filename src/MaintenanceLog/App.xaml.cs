@@ -538,6 +538,7 @@ namespace MaintenanceLog
                     }
                     else if (szFunction.Length >= 14 && szFunction.Substring(0, 14) == "RotaChangeData")
                     {
+                        Preferences.Default.Set("AddRota", Preferences.Default.Get("AddRota", "") + szFunction + ";;;");
                         HandleOutput(null);
                     }
                     else
@@ -623,6 +624,7 @@ namespace MaintenanceLog
                 }
                 else if (szFunction.Length >= 14 && szFunction.Substring(0, 14) == "RotaChangeData")
                 {
+                    Preferences.Default.Set("AddRota", Preferences.Default.Get("AddRota", "") + szFunction + ";;;");
                     HandleOutput(null);
                 }
                 else
