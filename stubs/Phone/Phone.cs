@@ -27,7 +27,7 @@ public class Phone : IDisposable
     readonly PhoneGeolocation m_gps = new PhoneGeolocation();
     readonly List<Dialog> m_dialogs = new List<Dialog>();
     readonly StringBuilder m_out = new StringBuilder();
-    readonly List<(Element element, string line)> m_screen = new List<(Element, string)>();
+    readonly List<Element> m_screen = new List<Element>();
     readonly List<string> m_errors = new List<string>();
     IMauiContext m_context;
     Window m_window;
@@ -364,12 +364,12 @@ public class Phone : IDisposable
     {
         Render();
         if (target.StartsWith("#") && int.TryParse(target.Substring(1), out int number) && number >= 1 && number <= m_screen.Count)
-            return m_screen[number - 1].element;
+            return m_screen[number - 1];
         Page page = CurrentPage();
         FieldInfo field = page.GetType().GetField(target, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public);
-        if (field != null && field.GetValue(page) is Element named && m_screen.Any(s => s.element == named))
+        if (field != null && field.GetValue(page) is Element named && m_screen.Contains(named))
             return named;
-        foreach ((Element element, string line) in m_screen)
+        foreach (Element element in m_screen)
             if (Text(element) == target)
                 return element;
         throw new InvalidOperationException("no element " + target + " on the screen");
@@ -453,7 +453,7 @@ public class Phone : IDisposable
         bool tappable = element is View view && view.GestureRecognizers.OfType<TapGestureRecognizer>().Any();
         if (leaf || tappable || element is ListView)
         {
-            m_screen.Add((element, null));
+            m_screen.Add(element);
             string line = new string(' ', depth * 2) + "#" + m_screen.Count + " " + (names.TryGetValue(element, out string name) ? name + " " : "") + Describe(element);
             sb.AppendLine(line);
         }
@@ -467,7 +467,7 @@ public class Phone : IDisposable
                     Render(viewCell.View, depth + 1, names, sb);
                 else
                 {
-                    m_screen.Add((cell, null));
+                    m_screen.Add(cell);
                     sb.AppendLine(new string(' ', depth * 2 + 2) + "#" + m_screen.Count + " " + Describe(cell));
                 }
             }
