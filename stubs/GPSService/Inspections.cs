@@ -42,7 +42,7 @@ public partial class Functions
     static long NewInspection(Request r)
     {
         r.Server.Execute("insert into inspections (SITEID, TYPEID, CREATED, STAFF) values ($1, $2, $3, $4)", r.P("nNameID"), r.P("nEvalID"), r.P("phonetime"), r.E("name"));
-        long did = long.Parse(r.Server.Query("select last_insert_rowid()")[0][0]);
+        long did = r.Server.LastId();
         r.Server.Execute("insert into inspection_answers (DID, ITEMID) select $1, ID from inspection_items where TYPEID=$2", did, r.P("nEvalID"));
         return did;
     }

@@ -148,8 +148,11 @@ public class Server : IDisposable
             values.Add(split < 0 ? "" : pair.Substring(split + 3));
         }
         Execute("insert into " + table + " (" + string.Join(", ", columns) + ") values (" + string.Join(", ", columns.Select((c, i) => "$" + (i + 1))) + ")", values.ToArray());
-        return long.Parse(Query("select last_insert_rowid()")[0][0]);
+        return LastId();
     }
+
+    // the DOC_ID (rowid) of the row inserted last
+    public long LastId() => long.Parse(Query("select last_insert_rowid()")[0][0]);
 
     public void WaitForShutdown() => m_web.WaitForShutdown();
 
