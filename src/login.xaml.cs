@@ -100,10 +100,10 @@ public partial class login : ContentPage
     private void LoginOffline_Tapped(object sender, EventArgs e)
     {
         m_bOffline = true;
-        App.mp.CallServerFunctionRetry("GetVersion", false, HandleVer, true, "TGetVersion", m_bOffline);
         tbName.IsEnabled = false;
         tbPassword.IsEnabled = false;
         btnLogin.IsEnabled = false;
+        App.mp.CallServerFunctionRetry("GetVersion", false, HandleVer, true, "TGetVersion", m_bOffline);
     }
 
     public bool HandleVer(string szIn)

@@ -301,6 +301,11 @@ public class Phone : IDisposable
                 Tap(element, 2);
                 break;
             case "type":
+                if (!((InputView)element).IsEnabled)
+                {
+                    Print("? " + Describe(element) + " is off");
+                    break;
+                }
                 m_typed = (InputView)element;
                 m_typed.Text = value;
                 break;

@@ -23,7 +23,7 @@ public class LoginTests : AppTest
     }
 
     [Fact]
-    public void LogInOfflineUsesWhatSynchroniseCached()
+    public void LogInOfflineUsesWhatSynchroniseCachedAndTakesTheRightPasswordAfterAWrongOne()
     {
         StartServer();
         Start(new() { ["Action"] = "1" });
@@ -31,7 +31,8 @@ public class LoginTests : AppTest
         Server.Dispose();
         Server = null;
 
-        string menu = Do("tap Login", "type tbName jsmith", "type tbPassword Sample1234", "tap Login Off-line");
+        Assert.Contains("ALERT Password Authority", Do("tap Login", "type tbName jsmith", "type tbPassword Wrong12345", "tap Login Off-line"));
+        string menu = Do("answer OK", "type tbPassword Sample1234", "tap Login Off-line");
         Assert.StartsWith("[mainscreen]", Phone.Screen());
         Assert.Contains("btnActions Button", menu);
     }
