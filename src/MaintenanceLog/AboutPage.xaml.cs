@@ -179,13 +179,14 @@ namespace MaintenanceLog
                 bNothing = false;
                 // get the individual appointment sets
                 String szAddIncident = Preferences.Default.Get<String>("AddIncident", "");
+                Preferences.Default.Set<String>("AddIncident", ""); // a record that fails again is queued again by CallServerFunctionRetry
                 int nInd = 0, nLast = 0;
                 while ((nInd = szAddIncident.IndexOf(";;;", nLast)) != -1) // appointments stored as ;;; only in case the user wishes to use this character as part of text in a special expense
                 {
                     btnSendOfflineData.IsEnabled = false;
                     String szRecord = szAddIncident.Substring(nLast, nInd - nLast + 3);
                     App.mp.CallServerFunctionRetry(szRecord, false, HandleSave, false, null, false);
-                    nUpCount++; // wait till final return from server to confirm data saved and not cleared by network loss or server error
+                    nUpCount++;
                     nLast = nInd + 3;
                 }
             }
@@ -272,7 +273,6 @@ namespace MaintenanceLog
             {
                 btnSendOfflineData.IsEnabled = true; // just in case emptying calls failed or offline in meantime
                 DisplayAlert("Maintenance Upload", "Upload Complete", "OK");
-                Preferences.Default.Set<String>("AddIncident", "");
             }
             return true;
         }

@@ -115,18 +115,23 @@ public class MaintenanceTests : AppTest
     }
 
     [Fact]
-    public void ARequestSavedOffLineIsUploadedFromAbout()
+    public void RequestsSavedOffLineAreUploadedOnceFromAboutAfterASendThatFailed()
     {
         StartServer();
         Start(new() { ["Maintenance"] = "1" });
         Do("tab 2", "tap Synchronise for Off-line Use", "answer OK", "tab 1");
         Do("tap Login", "type tbName jsmith", "type tbPassword Sample1234", "tap Login Off-line", "tap btnMaintenance", "tap Buildings");
-        Do("tap Add", "type tbDescription Broken window", "tap Save");
-        const string stored = "select * from template_60132 where SpMaintenanceDescription='Broken window'";
+        Do("tap Add", "type tbDescription Broken window", "tap Save", "tap Add", "type tbDescription Broken door", "tap Save");
+        const string stored = "select SpMaintenanceDescription from template_60132 where SpMaintenanceDescription like 'Broken%'";
         Assert.Empty(Server.Query(stored));
 
-        Assert.Contains("ALERT Maintenance Upload: Upload Complete [OK]", Do("tab 2", "tap Send Off-line Data"));
-        Assert.Single(Server.Query(stored));
+        Server.Execute("alter table template_60132 rename to requests_away");
+        Do("tab 2", "tap Send Off-line Data", "answer Close", "answer Close");
+        Assert.Equal(2, Preferences.Default.Get("AddIncident", "").Split("AddMaintenanceEx").Length - 1);
+        Server.Execute("alter table requests_away rename to template_60132");
+        Do("tap Synchronise for Off-line Use", "answer OK");
+        Assert.Contains("ALERT Maintenance Upload: Upload Complete [OK]", Do("tap Send Off-line Data"));
+        Assert.Equal(new[] { "Broken door", "Broken window" }, Server.Query(stored).Select(r => r[0]).Order());
         Assert.Contains("ALERT Upload: There is no data to upload [Close]", Do("answer OK", "tap Send Off-line Data"));
     }
 
