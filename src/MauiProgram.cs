@@ -1,3 +1,5 @@
+using Camera.MAUI;
+
 namespace MaintenanceLog
 {
     public static class MauiProgram
@@ -5,7 +7,7 @@ namespace MaintenanceLog
         public static MauiApp CreateMauiApp()
         {
             var builder = MauiApp.CreateBuilder();
-            builder.UseMauiApp<App>();
+            builder.UseMauiApp<App>().UseMauiCameraView();
             return builder.Build();
         }
     }

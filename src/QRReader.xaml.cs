@@ -1,4 +1,4 @@
-using Camera.MAUI;
+using Camera.MAUI.ZXingHelper;
 
 namespace MaintenanceLog.Views;
 

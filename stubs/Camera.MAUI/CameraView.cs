@@ -2,28 +2,23 @@
 // that the app calls. There is no camera: the phone stand-in hands the running view what it sees,
 // a QR code's text (Scan) or an image file (Photograph). Nothing is decoded or rendered.
 using System.Collections.ObjectModel;
+using Camera.MAUI.ZXingHelper;
 
 namespace Camera.MAUI;
 
 public enum ImageFormat
 {
-    JPEG,
-    PNG
+    JPEG
 }
 
 public class CameraInfo
 {
-    public string Name { get; set; }
 }
 
-public class BarcodeResult
+public static class CameraViewRegistration
 {
-    public string Text { get; set; }
-}
-
-public class BarcodeEventArgs : EventArgs
-{
-    public BarcodeResult[] Result { get; set; }
+    // a MAUI app registers the camera view's handler here; the phone stand-in needs none
+    public static MauiAppBuilder UseMauiCameraView(this MauiAppBuilder builder) => builder;
 }
 
 public class CameraView : View
@@ -32,8 +27,9 @@ public class CameraView : View
     public static CameraView Running { get; private set; }
     static string m_szImageFile;
 
-    public ObservableCollection<CameraInfo> Cameras { get; } = new ObservableCollection<CameraInfo> { new CameraInfo { Name = "Phone camera" } };
+    public ObservableCollection<CameraInfo> Cameras { get; } = new ObservableCollection<CameraInfo> { new CameraInfo() };
     public CameraInfo Camera { get; set; }
+    public bool BarCodeDetectionEnabled { get; set; }
 
     public event EventHandler CamerasLoaded;
     public event EventHandler<BarcodeEventArgs> BarcodeDetected;
@@ -65,11 +61,11 @@ public class CameraView : View
         return Task.FromResult<Stream>(File.OpenRead(m_szImageFile));
     }
 
-    // The running camera sees a QR code; false when no camera is running
+    // The running camera sees a QR code; false when no camera is running or it detects no codes
     public static bool Scan(string code)
     {
         CameraView view = Running;
-        if (view == null)
+        if (view == null || !view.BarCodeDetectionEnabled)
             return false;
         view.BarcodeDetected?.Invoke(view, new BarcodeEventArgs { Result = new[] { new BarcodeResult { Text = code } } });
         return true;

@@ -197,7 +197,7 @@ public class Phone : IDisposable
                     break;
                 case "scan":
                     if (!m_ui.Invoke(() => CameraView.Scan(rest)))
-                        Print("? no camera is open");
+                        Print("? no camera that reads codes is open");
                     break;
                 case "photo":
                     CameraView.Photograph(Path.GetFullPath(rest));
