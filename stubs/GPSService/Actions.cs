@@ -1,7 +1,8 @@
+// Stand-in for the app's web service and its customer registration service (see Server.cs).
+// This file answers cleaning actions: one template_60172 row per item done, and with email=1 an
+// e-mail to each template_60029 recipient of "Cleaning Action".
 namespace GPSService;
 
-// cleaning actions: one template_60172 row per item done, and with email=1 an e-mail to each
-// template_60029 recipient of "Cleaning Action"
 public partial class Functions
 {
     public string CMActionSaveWithEmail(Request r)

@@ -1,6 +1,8 @@
+// Stand-in for the app's web service and its customer registration service (see Server.cs).
+// This file answers clockings (template_1001): clock in / out by QR code, and the week's
+// timesheet confirmed.
 namespace GPSService;
 
-// clockings (template_1001): clock in / out by QR code, and the week's timesheet confirmed
 public partial class Functions
 {
     // the Staff ID typed on the phone is the employee's template_1006 DOC_ID, the code scanned a site's CAREROOMSQRCODE

@@ -1,8 +1,9 @@
+// Stand-in for the app's web service and its customer registration service (see Server.cs).
+// This file answers estimations: cards, their items and options, and the quantities saved for a site.
 using System.Xml.Linq;
 
 namespace GPSService;
 
-// estimations: cards, their items and options, and the quantities saved for a site
 public partial class Functions
 {
     public string CMEstimations(Request r) => r.Server.Rows("select NAME, REF from estimation_cards order by NAME");

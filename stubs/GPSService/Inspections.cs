@@ -1,8 +1,9 @@
+// Stand-in for the app's web service and its customer registration service (see Server.cs).
+// This file answers inspections: types, which sites have them, their questions and the answers saved.
 using System.Xml.Linq;
 
 namespace GPSService;
 
-// inspections: types, which sites have them, their questions and the answers saved
 public partial class Functions
 {
     public string CMInspectionFilter(Request r) => r.Server.Rows("select SITEID, TYPEID from inspection_sites order by SITEID, TYPEID");

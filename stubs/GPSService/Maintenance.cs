@@ -1,9 +1,11 @@
+// Stand-in for the app's web service and its customer registration service (see Server.cs).
+// This file answers maintenance requests (template_60132) and their authorisations, job sheets and
+// signings, each sent as szSQL=<hex record>[:::<TID>szSQL=<hex sub-record>]*:::;;; ; and the
+// risk-assessment files.
 using System.Text.RegularExpressions;
 
 namespace GPSService;
 
-// maintenance requests (template_60132) and their authorisations, job sheets and signings, each sent as
-// szSQL=<hex record>[:::<TID>szSQL=<hex sub-record>]*:::;;; ; the risk-assessment files
 public partial class Functions
 {
     [Plain]

@@ -1,3 +1,5 @@
+// Stand-in for the app's web service and its customer registration service (see Server.cs).
+// This file is its command line: it starts the server on --urls with --db and --seed and runs until stopped.
 namespace GPSService;
 
 static class Program

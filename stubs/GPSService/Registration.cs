@@ -1,6 +1,7 @@
+// Stand-in for the app's web service and its customer registration service (see Server.cs).
+// This file answers for the customer registration service: a customer code answers the app's settings row.
 namespace GPSService;
 
-// the customer registration service: a customer code answers the app's settings row
 public partial class Functions
 {
     [Plain]

@@ -1,8 +1,10 @@
+// Stand-in for the app's web service and its customer registration service (see Server.cs).
+// This file answers the rota: the work groups, sites and shifts to choose from, a day's roster to
+// edit, copy, authorise and report.
 using System.Xml.Linq;
 
 namespace GPSService;
 
-// rota: the work groups, sites and shifts to choose from, a day's roster to edit, copy, authorise and report
 public partial class Functions
 {
     // the roster rows of a day ($1): id, employee, "site - work group" or "***absence******", shift, site, work group, absence

@@ -2,6 +2,7 @@
 // service (RegistrationService/Customer.asmx), which can't be had here: a small working replacement on
 // ASP.NET Core and SQLite. It answers in the ASMX envelope, speaks the app's AES encoding, runs the
 // SQL the app sends, stores what the app saves and builds every reply from its database.
+// This file is its host: each call goes to the Functions method of its name, over one SQLite database.
 using System.Reflection;
 using System.Security.Cryptography;
 using System.Text;

@@ -1,6 +1,7 @@
+// Stand-in for the app's web service and its customer registration service (see Server.cs).
+// This file answers the sites (template_1005) that inspections, estimations and cleaning actions choose from.
 namespace GPSService;
 
-// the sites (template_1005) that inspections, estimations and cleaning actions choose from
 public partial class Functions
 {
     public string CMSiteData(Request r) =>

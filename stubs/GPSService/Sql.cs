@@ -1,6 +1,8 @@
+// Stand-in for the app's web service and its customer registration service (see Server.cs).
+// This file answers the app's own SQL: reads run as they are, record lists stored in the template
+// table named.
 namespace GPSService;
 
-// the app's own SQL: reads run as they are, record lists stored in the template table named
 public partial class Functions
 {
     public string GetSQLData(Request r) => r.Server.Rows(r.E("szSQL"));

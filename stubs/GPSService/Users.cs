@@ -1,8 +1,9 @@
+// Stand-in for the app's web service and its customer registration service (see Server.cs).
+// This file answers log in: the service version, users with their permission sets, password change.
 using System.Xml.Linq;
 
 namespace GPSService;
 
-// log in: the service version, users with their permission sets, password change
 public partial class Functions
 {
     public string GetVersion(Request r) => ";;;" + r.Server.Query("select VERSION from service")[0][0] + ";;;";

@@ -1,4 +1,4 @@
-// Console of the phone stand-in: starts the app and reads commands, one a line (see DESIGN: show, tap,
+// Console of the phone stand-in: starts the app and reads commands, one a line (see the README: show, tap,
 // doubletap, type, enter, pick, toggle, date, time, tab, back, answer, scan, photo, gps, wait, quit).
 namespace Phone;
 
