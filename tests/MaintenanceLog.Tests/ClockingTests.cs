@@ -24,6 +24,9 @@ public class ClockingTests : AppTest
         Assert.Contains("cbWe MyPicker \"Holiday\" {Working | Not Working | Holiday | Sick | WGC} [off]", Phone.Screen());
         Do("answer Close", "pick cbSu Not Working");
         Assert.Contains("ALERT Save: Clockings successfully confirmed [Close]", Do("tap Confirm"));
+        Assert.Equal("2025-03-04 17:15:00:::;;;2025-03-05 00:00:00:::Holiday;;;2025-03-06 00:00:00:::Sick;;;2025-03-07 00:00:00:::Not Working;;;" +
+            "2025-03-08 00:00:00:::Not Working;;;2025-03-09 00:00:00:::Not Working;;;",
+            Server.Rows("select CARECLOCKACTUALCLOCK, CARECLOCKNOTES from template_1001 where CARECLOCKLINKNO=1 and CARECLOCKACTUALCLOCK>'2025-03-04 09:00:00' order by CARECLOCKACTUALCLOCK"));
     }
 
     [Fact]

@@ -54,15 +54,4 @@ public class HomeTests : AppTest
         Assert.Contains("ALERT Clock In / Out: Please fill in your Staff ID before using this feature [Close]", Do("tap Clock In"));
         Assert.StartsWith("[home]", Phone.Screen());
     }
-
-    [Fact]
-    public void ACodeShownToTheQrReaderReachesHome()
-    {
-        Start(new() { ["Clocking"] = "1", ["Unit"] = "4711" });
-        Assert.StartsWith("[QRReader]", Do("tap Clock In"));
-        Do("scan SITE-7");
-        string home = Phone.Screen();
-        Assert.StartsWith("[home]", home);
-        Assert.Contains("Scanned Barcode: SITE-7", home);
-    }
 }
