@@ -14,17 +14,10 @@ namespace MaintenanceLog
             string szPath = Path.Combine(FileSystem.AppDataDirectory, "PropertyStore.forms");
             if (File.Exists(szPath))
             {
-                try
+                using (FileStream fs = File.OpenRead(szPath))
                 {
-                    using (FileStream fs = File.OpenRead(szPath))
-                    {
-                        DataContractSerializer dcs = new DataContractSerializer(typeof(Dictionary<string, object>));
-                        Properties = (Dictionary<string, object>)dcs.ReadObject(fs);
-                    }
-                }
-                catch
-                {
-                    // an unreadable store is treated as empty
+                    DataContractSerializer dcs = new DataContractSerializer(typeof(Dictionary<string, object>));
+                    Properties = (Dictionary<string, object>)dcs.ReadObject(fs);
                 }
             }
         }

@@ -25,7 +25,7 @@ public partial class PIN : ContentPage
     {
         if (m_bUnlocked)
         {
-            App.mp.m_szServer = tbServer.Text == null ? "" : tbServer.Text.Trim();
+            App.mp.m_szServer = tbServer.Text.Trim();
             App.mp.m_nProject = App.mp.Int32Parse(tbProject.Text);
             Preferences.Default.Set<string>("IPAddress", App.mp.m_szServer);
             Preferences.Default.Set<string>("Project", App.mp.m_nProject.ToString());

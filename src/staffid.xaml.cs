@@ -22,7 +22,7 @@ public partial class staffid : ContentPage
 
     private void btnSave_Clicked(object sender, EventArgs e)
     {
-        App.mp.m_szUnit = tbUnit.Text == null ? "" : tbUnit.Text.Trim();
+        App.mp.m_szUnit = tbUnit.Text.Trim();
         Preferences.Default.Set("Unit", App.mp.m_szUnit);
         if (App.m_szUnique == "")
         {
