@@ -156,15 +156,15 @@ public class Phone : IDisposable
         }
     }
 
-    // Waits until the UI thread has nothing to do and no server call of the app is in flight,
-    // or only an open dialog is keeping the app's work from going on
+    // Waits until the UI thread has nothing to do, no server call of the app is in flight and no reply
+    // waits for a pool thread to go on, or only an open dialog is keeping the app's work from going on
     public void Wait(int timeoutMs = 60000)
     {
         Stopwatch sw = Stopwatch.StartNew();
         int quiet = 0;
         while (sw.ElapsedMilliseconds < timeoutMs)
         {
-            bool settled = m_ui.Queued == 0 && HttpWatch.InFlight == 0;
+            bool settled = m_ui.Queued == 0 && HttpWatch.InFlight == 0 && ThreadPool.PendingWorkItemCount == 0;
             bool idle = settled && m_ui.Pending == 0;
             bool waitingForUser = settled && Dialogs.Count > 0;
             quiet = idle || waitingForUser ? quiet + 1 : 0;
