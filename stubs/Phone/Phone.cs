@@ -292,6 +292,11 @@ public class Phone : IDisposable
                 return;
         }
         Element element = Find(target);
+        if ((verb == "tap" || verb == "doubletap" || verb == "type") && element is VisualElement visual && !visual.IsEnabled)
+        {
+            Print("? " + Describe(element) + " is off");
+            return;
+        }
         switch (verb)
         {
             case "tap":
@@ -301,11 +306,6 @@ public class Phone : IDisposable
                 Tap(element, 2);
                 break;
             case "type":
-                if (!((InputView)element).IsEnabled)
-                {
-                    Print("? " + Describe(element) + " is off");
-                    break;
-                }
                 m_typed = (InputView)element;
                 m_typed.Text = value;
                 break;
@@ -382,11 +382,6 @@ public class Phone : IDisposable
 
     void Tap(Element element, int taps)
     {
-        if (element is VisualElement visual && !visual.IsEnabled)
-        {
-            Print("? " + Describe(element) + " is off");
-            return;
-        }
         if (taps == 1 && element is Button button)
         {
             button.SendClicked();
