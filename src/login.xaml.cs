@@ -64,7 +64,8 @@ public partial class login : ContentPage
         try
         {
             string dbPass = App.mp.Decrypt(dbPassword);
-            if (txtPassword.Length > 8 && txtPassword.Length <= dbPass.Length && txtPassword == dbPass.Substring(0, txtPassword.Length))
+            // the stored password comes back padded with NULs to the cipher's block size
+            if (txtPassword.Length > 8 && txtPassword == dbPass.TrimEnd('\0'))
             {
                 return (true);
             }
@@ -138,9 +139,14 @@ public partial class login : ContentPage
                             App.mp.CallServerFunctionRetry("W8NFCUsersByName?szName=" + App.Encrypt(tbName.Text.Trim().ToLower()), false, HandleReturn, true, "TW8NFCUsersByName", m_bOffline);
                         }
                     }
+                    return true;
                 }
             }
         }
+        // no version came (none stored for an off-line log in): the user may try again
+        tbName.IsEnabled = true;
+        tbPassword.IsEnabled = true;
+        btnLogin.IsEnabled = true;
         return true;
     }
     public bool HandleFail(FailData fd)
@@ -167,7 +173,7 @@ public partial class login : ContentPage
                 {
                     foreach (User ju in UserRows)
                     {
-                        if (ju.Name.ToLower() == tbName.Text.ToLower() && (checkPassword(tbPassword.Text, ju.Password.ToString())))
+                        if (ju.Name.Trim().ToLower() == tbName.Text.Trim().ToLower() && (checkPassword(tbPassword.Text, ju.Password.ToString())))
                         {
                             App.mp.szLogID = ju.DID.ToString();
                             App.mp.szUserID = ju.ID.ToString();

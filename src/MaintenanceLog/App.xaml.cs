@@ -553,6 +553,11 @@ namespace MaintenanceLog
                         response.Dispose();
                     return;
                 }
+                finally
+                {
+                    if (stream != null)
+                        stream.Dispose();
+                }
 
                 response = await request.GetResponseAsync();
                 dataStream = response.GetResponseStream();
@@ -582,12 +587,15 @@ namespace MaintenanceLog
                 {
                     decResponse = Decrypt(szDecodedResponse);
                 }
-                if (SaveName != null && !offline)
+                if (!bFail) // a reply without its markers is a failure, answered below: it neither replaces the stored data nor reaches the handler
                 {
-                    // Save the current state of the servers data for this particular function
-                    Preferences.Default.Set(SaveName, decResponse);
+                    if (SaveName != null && !offline)
+                    {
+                        // Save the current state of the servers data for this particular function
+                        Preferences.Default.Set(SaveName, decResponse);
+                    }
+                    HandleOutput(decResponse);
                 }
-                HandleOutput(decResponse);
 
                 if (dataStream != null)
                     dataStream.Dispose();

@@ -1,3 +1,6 @@
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
 using Xunit;
 
 namespace MaintenanceLog.Tests;
@@ -13,8 +16,10 @@ public class LoginTests : AppTest
         Do("answer OK");
         Assert.Contains("tbName Entry \"jsmith\"", Phone.Screen());
         Assert.DoesNotContain("[off]", Phone.Screen());
+        Assert.Contains("ALERT Password Authority", Do("type tbPassword Sample123", "enter"));
 
-        string menu = Do("type tbPassword Sample1234", "enter");
+        // the name as the user may type it, with a space before it
+        string menu = Do("answer OK", "type tbName  jsmith", "type tbPassword Sample1234", "enter");
         Assert.StartsWith("[mainscreen]", Phone.Screen());
         Assert.Contains("btnMaintenance Button", menu);
         Assert.Contains("btnEstimations Button", menu);
@@ -30,11 +35,40 @@ public class LoginTests : AppTest
         Do("tab 2", "tap Synchronise for Off-line Use", "answer OK", "tab 1");
         Server.Dispose();
         Server = null;
+        // a network that answers with a page of its own: the log in fails and what Synchronise stored stays
+        using (HttpListener portal = Portal(out string address))
+        {
+            Start(new() { ["IPAddress"] = address });
+            Assert.Contains("ALERT Communications: There has been a communications problem", Do("tap Login", "type tbName jsmith", "type tbPassword Sample1234", "tap btnLogin"));
+            Do("answer Close", "tap Back");
+        }
 
         Assert.Contains("ALERT Password Authority", Do("tap Login", "type tbName jsmith", "type tbPassword Wrong12345", "tap Login Off-line"));
         string menu = Do("answer OK", "type tbPassword Sample1234", "tap Login Off-line");
         Assert.StartsWith("[mainscreen]", Phone.Screen());
         Assert.Contains("btnActions Button", menu);
+    }
+
+    // answers every request with a page, without the service's markers
+    static HttpListener Portal(out string address)
+    {
+        TcpListener free = new TcpListener(IPAddress.Loopback, 0);
+        free.Start();
+        address = "127.0.0.1:" + ((IPEndPoint)free.LocalEndpoint).Port;
+        free.Stop();
+        HttpListener portal = new HttpListener();
+        portal.Prefixes.Add("http://" + address + "/");
+        portal.Start();
+        Task.Run(async () =>
+        {
+            while (true)
+            {
+                HttpListenerContext request = await portal.GetContextAsync();
+                request.Response.OutputStream.Write(Encoding.ASCII.GetBytes("<html>Please sign in to the network</html>"));
+                request.Response.Close();
+            }
+        });
+        return portal;
     }
 
     [Fact]
