@@ -281,9 +281,11 @@ namespace MaintenanceLog.Views
             }
         }
 
-        public bool HandleClock1(string szIn)
+        public bool HandleClock1(string szIn, string szSent)
         {
-            App.fds.RemoveAt(0);
+            // the record this reply is for; when another chain of resends has taken it, that chain goes on with the rest
+            if (!App.fds.Remove(App.fds.Find(fd => fd.function == szSent)))
+                return true;
 
             SaveFailData();
 
@@ -291,7 +293,7 @@ namespace MaintenanceLog.Views
             {
                 FailData frdt = App.fds[0];
 
-                CallServerFunctionRetry(frdt.function, false, HandleClock1, HandleClockFail1, true);
+                CallServerFunctionRetry(frdt.function, false, szReply => HandleClock1(szReply, frdt.function), HandleClockFail1, true);
             }
 
             return true;
@@ -308,7 +310,7 @@ namespace MaintenanceLog.Views
             {
                 FailData frdt = App.fds[0];
 
-                CallServerFunctionRetry(frdt.function, false, HandleClock1, HandleClockFail1, true);
+                CallServerFunctionRetry(frdt.function, false, szReply => HandleClock1(szReply, frdt.function), HandleClockFail1, true);
             }
 
             return true;
@@ -376,8 +378,6 @@ namespace MaintenanceLog.Views
 
         public async void ScanResult(string result, string dirn)
         {
-            Location location = await Geolocation.GetLocationAsync(new GeolocationRequest(GeolocationAccuracy.High, TimeSpan.FromSeconds(10)));
-
             lblMessage.Text = "";
 
             DateTime dt = DateTime.Now;
@@ -388,6 +388,9 @@ namespace MaintenanceLog.Views
 
                 try
                 {
+                    // a position refused or switched off throws, and the scan is sent without one below
+                    Location location = await Geolocation.GetLocationAsync(new GeolocationRequest(GeolocationAccuracy.High, TimeSpan.FromSeconds(10)));
+
                     if (location != null)
                     {
                         DateTime dtGeo = location.Timestamp.DateTime.ToLocalTime();
@@ -400,6 +403,11 @@ namespace MaintenanceLog.Views
                              + "&longitude=" + App.Encrypt(location.Longitude.ToString()) + "&geotime=" + App.Encrypt(dtGeo.ToString("yyyy-MM-dd HH:mm:ss")) + "&appid=" + App.Encrypt(App.mp.m_szID + " - " + App.m_szUnique) + "&rotaid=" + App.Encrypt("-1");
 
                         CallServerFunctionRetry(szGeo, false, HandleClock, HandleClockFail, true);
+                    }
+                    else
+                    {
+                        // no position found in time: sent without one, as when it is refused
+                        throw new FeatureNotEnabledException("No position");
                     }
                 }
                 catch (Exception)

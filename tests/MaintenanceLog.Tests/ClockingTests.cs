@@ -43,6 +43,11 @@ public class ClockingTests : AppTest
         Do("gps 51.5,-0.12", "tap Clock Out");
         Assert.Contains("Sent successfully", Do("scan SITE-1"));
         Assert.Equal("West Depot - Out:::12;;;West Depot - In:::12;;;", Server.Rows("select CARECLOCKRESIDENT, CARECLOCKEmployeeID from template_1001 order by DOC_ID"));
+
+        // a phone that finds no position sends the clocking without one
+        Start();
+        Assert.Contains("Sent successfully", Do("tap Clock In", "scan SITE-1"));
+        Assert.Equal(3, Server.Query("select DOC_ID from template_1001").Count);
         LogIn();
         Assert.Contains("In MyLabel \"West Depot\"", Do("tap Confirm Timesheet", "tap OK"));
     }
