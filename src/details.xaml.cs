@@ -5,7 +5,7 @@ namespace MaintenanceLog.Views;
 public partial class details : ContentPage
 {
     public static bool m_bOffline = false;
-    String[][] szDetails, szEmployeeDetails, szLocationDetails, szAreaDetails, szSettings;
+    String[][] szDetails, szEmployeeDetails, szLocationDetails, szAreaDetails, szSettings = new String[0][]; // no e-mail settings until their reply has come
     public List<String> szVals;
     public List<String> szCols;
 

@@ -3,7 +3,7 @@ public partial class jobsheet : ContentPage
 {
     details m_dtl;
     int m_nID = -1;
-    string[][] szEmployeeDetails;
+    string[][] szEmployeeDetails = new string[0][]; // none until the staff list has come
     public jobsheet(int nID, details dtl)
     {
         InitializeComponent();

@@ -67,6 +67,11 @@ public class MaintenanceTests : AppTest
         string[] mail = Server.Query("select EmailQueueTo, EmailQueueSubject, EmailQueueBody from template_60119")[0];
         Assert.Equal(new[] { "facilities@example.com", "Maintenance Request" }, mail[..2]);
         Assert.Contains("<td>ID:</td><td>2</td>", mail[2]);
+
+        // without the e-mail settings the request is stored all the same
+        Server.Execute("alter table template_60029 rename to settings_away");
+        Do("tap Add", "answer Close", "type tbDescription Cracked tile", "pick cbLocation Boiler Room", "tap Save");
+        Assert.Single(Server.Query("select DOC_ID from template_60132 where SpMaintenanceDescription='Cracked tile'"));
     }
 
     [Fact]
@@ -99,6 +104,11 @@ public class MaintenanceTests : AppTest
         string sheet = Do("tap Valve replaced");
         Assert.Contains("tbCompleted Editor \"Valve replaced\"", sheet);
         Assert.Contains("swJobComplete Switch \"on\"", sheet);
+
+        // the staff list could not be read: Clear empties the form all the same
+        Server.Execute("alter table template_1006 rename to staff_away");
+        Do("tap Cancel", "tap Job Sheet", "answer Close", "type tbCompleted Draft");
+        Assert.Contains("tbCompleted Editor \"\"", Do("tap Clear"));
     }
 
     [Fact]
