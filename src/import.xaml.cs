@@ -46,6 +46,7 @@ public partial class import : ContentPage
 
     public bool HandleFail()
     {
+        tbID.IsEnabled = true; // Enter turned it off; the page stays open for another try
         DisplayAlert("Communications Problem", "Customer server not found", "Close");
         return (true);
     }

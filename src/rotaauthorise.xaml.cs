@@ -904,8 +904,7 @@ public partial class rotaauthorise : ContentPage
                 MyShiftLabel msl = mcb.msl;
                 MyShiftLabel msl2 = mcb.msl2;
                 MySiteLabel msl3 = mcb.msl3;
-                // Start times are limited to 0..95. Because of this clamp the UI cannot produce an
-                // end of 96.
+                // Start times are limited to 0..95, end times to 0..96.
                 if (msl.BackgroundColor == Colors.LightGray)
                 {
                     msl.stTime--;
@@ -971,9 +970,10 @@ public partial class rotaauthorise : ContentPage
                 else
                 {
                     msl2.enTime++;
-                    if (msl2.enTime > 95)
+                    // an end may reach 96, midnight at the end of the day, as a shift loaded from the server can
+                    if (msl2.enTime > 96)
                     {
-                        msl2.enTime = 95;
+                        msl2.enTime = 96;
                     }
                 }
                 int thr = msl.stTime / 4;
@@ -1038,7 +1038,7 @@ public partial class rotaauthorise : ContentPage
 
 
     /// <summary>
-    /// Times are in quarter-hour slots (0..95). Authorised, Seen and AbsenceReason are held as
+    /// Times are in quarter-hour slots (0..95, an end up to 96). Authorised, Seen and AbsenceReason are held as
     /// "0"/"1" strings.
     /// </summary>
     private class AreaDisplay
