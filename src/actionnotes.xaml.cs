@@ -38,6 +38,7 @@ public partial class actionnotes : ContentPage
                     // at its end.
                     asc.Source = ImageSource.FromStream(() => new MemoryStream(bt));
                     PadPhoto.Children.Add(asc);
+                    files.Add(new MemoryStream(bt)); // kept with the photos taken now when the item is saved again
                     myscroll.InvalidateMeasure();
                 }
                 tbComment.Text = s.Comments;

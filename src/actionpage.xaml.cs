@@ -81,8 +81,9 @@ public partial class actionpage : Microsoft.Maui.Controls.ContentPage
 				cbClients.SelectedIndex = 0;
 			}
 
-			btnContracts.IsEnabled = true;
-			btnReports.IsEnabled = true;
+			// a site must be chosen first, and there is none without sites
+			btnContracts.IsEnabled = cbClients.SelectedIndex >= 0;
+			btnReports.IsEnabled = cbClients.SelectedIndex >= 0;
         }
 
 		return true;

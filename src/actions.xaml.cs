@@ -11,6 +11,7 @@ public partial class actions : ContentPage
     string[][] itms;
     string m_szID = "";
     int sendCount;
+    bool sendFailed; // a reply of the saves in flight was not OK
 
 
     public List<savedItems> sis = new List<savedItems>();
@@ -361,6 +362,10 @@ public partial class actions : ContentPage
 
                 row++;
             }
+            // the location's photos, below its items; those of the location shown before go
+            photoPanel.Children.Clear();
+            photoPanel.Children.Add(ItemTable);
+            myscroll.InvalidateMeasure();
         }
 
         return true;
@@ -531,6 +536,10 @@ public partial class actions : ContentPage
 
                 }
             }
+            if (m_bOffline)
+            {
+                sis.Clear(); // queued: a second Save or Cancel finds nothing left to save
+            }
 
         }
         catch (Exception fx)
@@ -548,12 +557,16 @@ public partial class actions : ContentPage
 
 
             sendCount--;
+            if (szIn == null || szIn.Length < 2 || szIn.Substring(0, 2) != "OK")
+            {
+                sendFailed = true;
+            }
             if (sendCount == 0)
             {
 
                 if (szIn != null && szIn.Length >= 2)
                 {
-                    if (szIn.Substring(0, 2) == "OK")
+                    if (!sendFailed)
                     {
                         DisplayAlert("Action", "Action successfully downloaded", "Close");
                         sis.Clear();
@@ -565,6 +578,7 @@ public partial class actions : ContentPage
                         DisplayAlert("Communications Problem", "Action download failed", "Close");
                     }
                 }
+                sendFailed = false;
                 if (szActionRows != null && szActionRows.Length > 0 && cbActions.SelectedIndex >= 0)
                 {
                     lblNotes.Text = szActionRows[cbActions.SelectedIndex][2];

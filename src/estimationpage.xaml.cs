@@ -85,8 +85,9 @@ public partial class estimationpage : ContentPage
                 cbClients.SelectedIndex = 0;
             }
 
-            btnEstimations.IsEnabled = true;
-            btnEstimationReports.IsEnabled = true;
+            // a site must be chosen first, and there is none without sites
+            btnEstimations.IsEnabled = cbClients.SelectedIndex >= 0;
+            btnEstimationReports.IsEnabled = cbClients.SelectedIndex >= 0;
 
         }
         return true;

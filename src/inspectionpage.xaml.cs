@@ -94,8 +94,9 @@ public partial class inspectionpage : ContentPage
                 cbClients.SelectedIndex = 0;
             }
 
-            btnContracts.IsEnabled = true;
-            btnReports.IsEnabled = true;
+            // a site must be chosen first, and there is none without sites
+            btnContracts.IsEnabled = cbClients.SelectedIndex >= 0;
+            btnReports.IsEnabled = cbClients.SelectedIndex >= 0;
         }
         return true;
     }

@@ -33,9 +33,9 @@ public partial class photo : ContentPage
     {
         Stream stream = await cameraView.TakePhotoAsync(Camera.MAUI.ImageFormat.JPEG);
         Microsoft.Maui.Graphics.IImage image = PlatformImage.FromStream(stream);
-        Stream resizedStream = image.AsStream(Microsoft.Maui.Graphics.ImageFormat.Bmp);
         if (image != null)
         {
+            Stream resizedStream = image.AsStream(Microsoft.Maui.Graphics.ImageFormat.Bmp);
             // The bitmap stream is shrunk to the 500 limit and stored as bytes for the caller's
             // list.
             byte[] photo_data = await ImageResizer.Downsize(resizedStream, 500);

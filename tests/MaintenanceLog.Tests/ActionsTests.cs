@@ -28,6 +28,10 @@ public class ActionsTests : AppTest
 
         Do("tap btnClient", "type tbID lib");
         Assert.Contains("lblNotes Label \"Library\\nAddress\\n2 Park Road", Do("tap Select"));
+
+        // without sites there is none to open
+        Server.Execute("delete from template_1005");
+        Assert.Contains("btnContracts Button \"Actions\" [off]", Do("back", "tap Actions"));
     }
 
     [Fact]
@@ -35,8 +39,12 @@ public class ActionsTests : AppTest
     {
         string Ago(int days) => DateTime.Today.AddDays(-days).ToString("yyyy-MM-dd 10:30:00");
         OpenFoyer($@"insert into template_60172 (ClnActionTime, ClnActionLocationID, ClnActionItemID) values
-            ('{Ago(2)}', 70, 80), ('{Ago(5)}', 70, 80), ('{Ago(40)}', 70, 81), ('{Ago(1)}', 71, 81);");
+            ('{Ago(2)}', 70, 80), ('{Ago(5)}', 70, 80), ('{Ago(40)}', 70, 81), ('{Ago(1)}', 71, 81);
+            insert into template_60173 (ClnLocationPictureImage, ClnLocationPictureRefId) values ('AAAA', 70);");
         string items = Phone.Screen();
+        Assert.Contains("Image (picture)", items);
+        Assert.DoesNotContain("(picture)", Do("pick cbActions Kitchen"));
+        items = Do("pick cbActions Foyer");
         Assert.Contains("lblNotes Label \"Main entrance\"", items);
         Assert.Contains("Label \"Last Action: " + DateTime.Today.AddDays(-2).ToString("dd/MM/yyyy") + " 10:30\\nMop and dry\\n\"", items);
         Assert.Contains("Label \"Last Action: \\nInside only\\n\"", items);
