@@ -271,7 +271,7 @@ namespace MaintenanceLog.Views
 				btnText.Margin = 1;
 				btnText.Text = "View Risk";
 				// Each new cell takes the count of cells created so far as its row index into
-				// m_szAllRows. That index is used later to build the attachment request.
+				// m_szAllRows; a click takes the row that the cell shows then, however the list made or reused it.
 				btnText.myID = ar.nLines;
 				btnText.Clicked += BtnText_Clicked;
 
@@ -298,6 +298,7 @@ namespace MaintenanceLog.Views
 			private void BtnText_Clicked(object sender, EventArgs e)
 			{
 				MyButton b = (MyButton) sender;
+				b.myID = ((List<AreaDisplay>) ar.cbSelect.ItemsSource).IndexOf((AreaDisplay) BindingContext);
 
 				string szSend;
 				szSend = "HomeRAAttachments?id=" + ar.m_szAllRows[b.myID][0];

@@ -16,6 +16,7 @@ public partial class inspectionphoto : ContentPage
     string[][] szInspectionRows;
     int m_ID;
     int m_nClosed;
+    int m_nSaving; // replies still to come
 
     public inspectionphoto(bool bOffline, inspectiondetail act, int ID, int nClosed)
 	{
@@ -79,8 +80,9 @@ public partial class inspectionphoto : ContentPage
 
     void Save_Tapped(System.Object sender, System.EventArgs e)
     {
-        // One server call per captured stream; the page pops straight after queuing them, so
-        // HandleSave alerts arrive after this page has left the stack.
+        // One server call per captured stream; the page pops when the last reply is in, so that
+        // HandleSave's alerts are seen on it.
+        m_nSaving = files.Count;
         foreach(MemoryStream ms in files)
         {
             String imageString;
@@ -90,10 +92,14 @@ public partial class inspectionphoto : ContentPage
             imageString += "&Image=" + szImage;
             App.mp.CallServerFunctionRetry(imageString, false, HandleSave, true, null, m_bOffline);
         }
-        Navigation.PopAsync();
+        if (files.Count == 0)
+        {
+            Navigation.PopAsync();
+        }
     }
     public bool HandleSave(string szIn)
     {
+        m_nSaving--;
         // Replies shorter than two characters, or null, show no alert.
         if ((szIn != null) && (szIn.Length >= 2))
         {
@@ -105,6 +111,10 @@ public partial class inspectionphoto : ContentPage
             {
                 DisplayAlert("Communications Problem", "Inspection download failed", "Close");
             }
+        }
+        if (m_nSaving == 0)
+        {
+            Navigation.PopAsync();
         }
         return true;
     }
