@@ -84,10 +84,6 @@ public partial class actionreport : ContentPage
                 // table is found wherever it sits inside the body.
                 var descendants = df.Descendants().ElementAt(0).Descendants();
 
-                // Row numbers carry on across every table found, so only the very first tr in the
-                // reply builds columns.
-                int rownum = 0;
-
                 // Clears the previous results so that tapping Create again replaces the report
                 // instead of adding to it.
                 mainPanel.Children.Clear();
@@ -100,6 +96,8 @@ public partial class actionreport : ContentPage
                         t.BackgroundColor = Colors.White;
                         t.Margin = new Thickness(0, 0, 0, 0);
                         t.ColumnSpacing = 0;
+                        // Row numbers start again in each table, whose first tr builds its columns.
+                        int rownum = 0;
 
                         foreach (var n in node.Descendants())
                         {

@@ -151,8 +151,6 @@ public partial class estimationreport : ContentPage
 
 				IEnumerable<XElement> listNode = bodyRoot.Descendants();
 
-				int nRow = 0;
-
 
 				// Earlier results are removed first, so tapping Create again replaces the grids
 				// instead of stacking new ones under them.
@@ -166,6 +164,7 @@ public partial class estimationreport : ContentPage
 						myGrid.BackgroundColor = Colors.White;
 						myGrid.Margin = new Thickness(0);
 						myGrid.ColumnSpacing = 0;
+						int nRow = 0; // rows of this table
 
 						IEnumerable<XElement> trNodes = node.Descendants();
 
@@ -189,7 +188,7 @@ public partial class estimationreport : ContentPage
 									if (tdNode.Name == "td")
 									{
 										// Column definitions are added only while nRow is 0, so
-										// the cells of the first row set the column count. Each
+										// the cells of a table's first row set its column count. Each
 										// column gets an equal star share of the width.
 										if (nRow == 0)
 										{

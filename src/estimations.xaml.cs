@@ -133,6 +133,7 @@ public partial class estimations : ContentPage
             return;
         }
         String szItems = "";
+        int nGrid = 0; // the grid of this item: mainPanel holds one for each item of the selected card, in order
         foreach (insp itm in items)
         {
             int n = 0;
@@ -141,7 +142,7 @@ public partial class estimations : ContentPage
                 View vc = (View)v;
                 // Only Grid children of mainPanel hold item rows. Items belonging to a card other
                 // than the selected one add nothing.
-                if (vc.GetType() == typeof(Grid) && itm.evalid == szEstimationsRows[cbEstimations.SelectedIndex][1])
+                if (vc.GetType() == typeof(Grid) && itm.evalid == szEstimationsRows[cbEstimations.SelectedIndex][1] && n == nGrid)
                 {
                     foreach( IView iv in ((Grid)vc).Children)
                     {
@@ -151,9 +152,8 @@ public partial class estimations : ContentPage
                             MyEntry my = (MyEntry)vc1;
                             foreach (opts o in itm.options)
                             {
-                                // The entry's myID is matched against this item's option ids.
-                                // Entries from other items' grids can also match when option ids
-                                // repeat across items.
+                                // The entry's myID is matched against this item's option ids,
+                                // in this item's grid only, since option ids may repeat across items.
                                 if (o.id == my.myID.ToString())
                                 {
                                     // Each option adds "itemId:::optionId:::quantity::: ;;;". For
@@ -166,6 +166,10 @@ public partial class estimations : ContentPage
                     }
                 }
                 n++;
+            }
+            if (itm.evalid == szEstimationsRows[cbEstimations.SelectedIndex][1])
+            {
+                nGrid++;
             }
 
         }

@@ -66,7 +66,6 @@ public partial class reports : ContentPage
             {
                 szInBody = szInBody.Substring(0, ptr1 + 7);
                 var descendants = XDocument.Parse(szInBody).Descendants().ElementAt(0).Descendants();
-                int i = 0;
                 mainPanel.Children.Clear();
                 foreach (XElement element in descendants)
                 {
@@ -77,6 +76,7 @@ public partial class reports : ContentPage
                         mygrid.BackgroundColor = Colors.White;
                         mygrid.Margin = new Thickness(0);
                         mygrid.ColumnSpacing = 0;
+                        int i = 0; // rows of this table: its first row makes the columns
                         foreach (XElement element2 in element.Descendants())
                         {
                             if (element2.Name == "tr")

@@ -17,7 +17,7 @@ public partial class Functions
         {
             root.Add(new XElement("ITEM", new XAttribute("ID", item[0]), new XAttribute("EVALID", card), new XAttribute("DESCRIPTION", item[1]),
                 new XElement("OPTIONS", r.Server.Query("select o.OPTIONID, o.DESCRIPTION, o.MULTIPLIER, coalesce(q.QUANTITY, 0) from estimation_options o " +
-                    "left join estimation_quantities q on q.OPTIONID=o.OPTIONID and q.SITEID=$2 where o.ITEMID=$1 order by o.OPTIONID", item[0], site)
+                    "left join estimation_quantities q on q.ITEMID=o.ITEMID and q.OPTIONID=o.OPTIONID and q.SITEID=$2 where o.ITEMID=$1 order by o.OPTIONID", item[0], site)
                     .Select(o => new XElement("OPTION", new XAttribute("OPTIONID", o[0]), new XAttribute("DESCRIPTION", o[1]), new XAttribute("MULTIPLIER", o[2]), new XAttribute("VALUE", o[3]))))));
         }
         return root.ToString(SaveOptions.DisableFormatting);
@@ -30,20 +30,20 @@ public partial class Functions
         foreach (string row in r.E("Items").Split(";;;", StringSplitOptions.RemoveEmptyEntries))
         {
             string[] c = row.Split(":::");
-            r.Server.Execute("insert or replace into estimation_quantities (SITEID, OPTIONID, QUANTITY) values ($1, $2, $3)", site, c[1], c[2]);
+            r.Server.Execute("insert or replace into estimation_quantities (SITEID, ITEMID, OPTIONID, QUANTITY) values ($1, $2, $3, $4)", site, c[0], c[1], c[2]);
         }
         r.Server.Execute("insert or replace into estimation_saves (SITEID, CARDREF, DATE, NAME) values ($1, $2, $3, $4)", site, r.P("CardRef"), r.E("Date"), r.E("StaffName"));
         return "OK";
     }
 
-    // the quantities saved for a site, with their multipliers
+    // the quantities saved for a site, with their multipliers, a table for each card
     public string GetEstimationReport(Request r)
     {
-        XElement table = new XElement("table", Report("Card", "Item", "Option", "Quantity", "Multiplier", "Total"));
-        foreach (string[] q in r.Server.Query("select c.NAME, i.DESCRIPTION, o.DESCRIPTION, q.QUANTITY, o.MULTIPLIER, q.QUANTITY*o.MULTIPLIER from estimation_quantities q " +
-            "join estimation_options o on o.OPTIONID=q.OPTIONID join estimation_items i on i.ID=o.ITEMID join estimation_cards c on c.REF=i.CARDREF " +
-            "where q.SITEID=$1 and q.QUANTITY>0 order by c.NAME, i.WEIGHT, i.ID, o.OPTIONID", r.E("clientID")))
-            table.Add(Report(q));
-        return new XElement("body", table).ToString(SaveOptions.DisableFormatting);
+        List<string[]> quantities = r.Server.Query("select c.NAME, i.DESCRIPTION, o.DESCRIPTION, q.QUANTITY, o.MULTIPLIER, q.QUANTITY*o.MULTIPLIER from estimation_quantities q " +
+            "join estimation_options o on o.ITEMID=q.ITEMID and o.OPTIONID=q.OPTIONID join estimation_items i on i.ID=o.ITEMID join estimation_cards c on c.REF=i.CARDREF " +
+            "where q.SITEID=$1 and q.QUANTITY>0 order by c.NAME, i.WEIGHT, i.ID, o.OPTIONID", r.E("clientID"));
+        return new XElement("body", "", quantities.GroupBy(q => q[0]).Select(card =>
+            new XElement("table", Report("Card", "Item", "Option", "Quantity", "Multiplier", "Total"), card.Select(Report))))
+            .ToString(SaveOptions.DisableFormatting);
     }
 }

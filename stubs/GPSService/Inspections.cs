@@ -74,16 +74,16 @@ public partial class Functions
         return "OK";
     }
 
-    // every answer of the site's inspections created from dateFrom to the end of dateTo's day
+    // every answer of the site's inspections created from dateFrom to the end of dateTo's day, a table for each inspection
     public string GetInspectionReport(Request r)
     {
-        XElement table = new XElement("table", Report("Date", "Inspection", "Staff", "Closed", "Question", "Answer"));
-        foreach (string[] a in r.Server.Query("select i.CREATED, t.NAME, i.STAFF, case i.CLOSED when 1 then 'Yes' else 'No' end, q.DESCRIPTION, coalesce(o.DESCRIPTION, a.VALUE) " +
+        List<string[]> answers = r.Server.Query("select i.DID, i.CREATED, t.NAME, i.STAFF, case i.CLOSED when 1 then 'Yes' else 'No' end, q.DESCRIPTION, coalesce(o.DESCRIPTION, a.VALUE) " +
             "from inspections i join inspection_types t on t.ID=i.TYPEID join inspection_answers a on a.DID=i.DID join inspection_items q on q.ID=a.ITEMID " +
             "left join inspection_options o on o.ID=a.OPTIONID where i.SITEID=$1 and i.CREATED>=$2 and i.CREATED<date($3, '+1 day') order by i.CREATED, i.DID, q.WEIGHT, q.ID",
-            r.E("clientID"), r.E("dateFrom"), r.E("dateTo")))
-            table.Add(Report(a));
-        return new XElement("body", table).ToString(SaveOptions.DisableFormatting);
+            r.E("clientID"), r.E("dateFrom"), r.E("dateTo"));
+        return new XElement("body", "", answers.GroupBy(a => a[0]).Select(inspection =>
+            new XElement("table", Report("Date", "Inspection", "Staff", "Closed", "Question", "Answer"), inspection.Select(a => Report(a[1..])))))
+            .ToString(SaveOptions.DisableFormatting);
     }
 
     // a report row

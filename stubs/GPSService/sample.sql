@@ -36,7 +36,7 @@ insert into inspection_photos (SAVEDROPID, IMAGE) values (2, '/9j/4AAQSkZJRgABAQ
 insert into estimation_cards (REF, NAME) values (1, 'Office Cleaning');
 insert into estimation_items (ID, CARDREF, DESCRIPTION, WEIGHT) values (1, 1, 'Desks', 1), (2, 1, 'Windows', 2);
 insert into estimation_options (OPTIONID, ITEMID, DESCRIPTION, MULTIPLIER) values (1, 1, 'Small', 0.5), (2, 1, 'Large', 1), (3, 2, 'Inside', 0.25), (4, 2, 'Outside', 0.5);
-insert into estimation_quantities (SITEID, OPTIONID, QUANTITY) select DOC_ID, 2, 4 from template_1005 where CAREROOMSQRCODE='SITE-RIV';
+insert into estimation_quantities (SITEID, ITEMID, OPTIONID, QUANTITY) select DOC_ID, 1, 2, 4 from template_1005 where CAREROOMSQRCODE='SITE-RIV';
 insert into estimation_saves (SITEID, CARDREF, DATE, NAME) select DOC_ID, 1, '2025-01-06 11:00:00', 'jsmith' from template_1005 where CAREROOMSQRCODE='SITE-RIV';
 -- maintenance: a location, a role, a risk assessment with its file, e-mail settings for Buildings and one open request
 insert into template_20021 (LocationDescription) values ('Boiler Room');

@@ -52,11 +52,11 @@ create table if not exists inspection_options (ID integer primary key, ITEMID in
 create table if not exists inspections (DID integer primary key, SITEID integer, TYPEID integer, CREATED text, STAFF text, CLOSED integer default 0, LASTDATE text, LASTSTAFF text);
 create table if not exists inspection_answers (SAVEDROPID integer primary key, DID integer, ITEMID integer, VALUE text default '', OPTIONID integer);
 
--- estimations: cards, their items and options, and the quantities saved for a site
+-- estimations: cards, their items and options (an option id is its item's own: items may share ids), and the quantities saved for a site
 create table if not exists estimation_cards (REF integer primary key, NAME text);
 create table if not exists estimation_items (ID integer primary key, CARDREF integer, DESCRIPTION text, WEIGHT integer default 0);
-create table if not exists estimation_options (OPTIONID integer primary key, ITEMID integer, DESCRIPTION text, MULTIPLIER real default 1);
-create table if not exists estimation_quantities (SITEID integer, OPTIONID integer, QUANTITY integer, primary key (SITEID, OPTIONID));
+create table if not exists estimation_options (OPTIONID integer, ITEMID integer, DESCRIPTION text, MULTIPLIER real default 1, primary key (ITEMID, OPTIONID));
+create table if not exists estimation_quantities (SITEID integer, ITEMID integer, OPTIONID integer, QUANTITY integer, primary key (SITEID, ITEMID, OPTIONID));
 create table if not exists estimation_saves (SITEID integer, CARDREF integer, DATE text, NAME text, primary key (SITEID, CARDREF));
 -- photos of an inspection's answers (by SAVEDROPID)
 create table if not exists inspection_photos (ID integer primary key, SAVEDROPID integer, IMAGE text);

@@ -437,13 +437,16 @@ public class Phone : IDisposable
         IEnumerable<Element> children = ((IVisualTreeElement)element).GetVisualChildren().OfType<Element>();
         if (element is not Grid)
             return children;
-        // a child covered by a later one in the same cells is not seen
+        // a child covered by a later one in the same cells is not seen; as on a phone, a row or column past the
+        // grid's last one is its last one
+        Grid grid = (Grid)element;
         List<View> views = children.OfType<View>().Where(v => v.IsVisible).ToList();
-        return views.Where((v, i) => !views.Skip(i + 1).Any(later => Cells(later) == Cells(v)))
-            .OrderBy(v => Grid.GetRow(v)).ThenBy(v => Grid.GetColumn(v));
+        return views.Where((v, i) => !views.Skip(i + 1).Any(later => Cells(grid, later) == Cells(grid, v)))
+            .OrderBy(v => Cells(grid, v).Item1).ThenBy(v => Cells(grid, v).Item2);
     }
 
-    static (int, int, int, int) Cells(View v) => (Grid.GetRow(v), Grid.GetColumn(v), Grid.GetRowSpan(v), Grid.GetColumnSpan(v));
+    static (int, int, int, int) Cells(Grid grid, View v) => (Math.Min(Grid.GetRow(v), Math.Max(grid.RowDefinitions.Count, 1) - 1),
+        Math.Min(Grid.GetColumn(v), Math.Max(grid.ColumnDefinitions.Count, 1) - 1), Grid.GetRowSpan(v), Grid.GetColumnSpan(v));
 
     void Render(Element element, int depth, Dictionary<Element, string> names, StringBuilder sb)
     {

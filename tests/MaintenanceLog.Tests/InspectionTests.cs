@@ -80,9 +80,13 @@ public class InspectionTests : AppTest
     public void TheReportShowsTheRangesAnswersAndIsQueuedToEveryAddress()
     {
         OpenInspections("Riverside House");
+        // an earlier inspection in the range, the first of the report's tables
+        Server.Execute("insert into inspections (DID, SITEID, TYPEID, CREATED, STAFF) select 2, DOC_ID, 2, '2025-01-03 10:00:00', 'jsmith' from template_1005 where CAREROOMSQRCODE='SITE-RIV';" +
+            "insert into inspection_answers (DID, ITEMID, VALUE) values (2, 5, 'Floors polished')");
         string report = Do("back", "tap Inspection Report", "date DateFrom 2025-01-01", "date DateTo 2025-01-06", "tap Create");
         Assert.Contains("Label \"Extinguishers checked\"", report);
         Assert.Contains("Label \"Two extinguishers due for service\"", report);
+        Assert.Contains("Label \"Floors polished\"", report);
 
         Assert.Contains("ALERT email: email queued to send [Close]", Do("tap Create and email"));
         Assert.Single(Server.Query("select DOC_ID from template_60119 where EmailQueueTo='manager@example.com' and EmailQueueSubject='Inspection' and EmailQueueStatus='New' " +
