@@ -185,7 +185,7 @@ public partial class authorisation : ContentPage
         string itemName = " ";
         if (cbName.SelectedIndex > -1)
         {
-            itemName = (string)cbName.Items[cbName.SelectedIndex];
+            itemName = cbName.Items[cbName.SelectedIndex];
         }
         szParams = szParams + "SpAuthorisationStaffName:::" + itemName + ";;;";
         if (cbRole.SelectedIndex > -1)

@@ -309,7 +309,7 @@ public partial class estimations : ContentPage
                 // item.
                 if(my.Parent == g)
                 {
-                    foreach( IView vi in ((Grid)g).Children)
+                    foreach( IView vi in g.Children)
                     {
                         View vc1 = (View)vi;
                         if (vc1.GetType() == typeof(MyEntry))
@@ -341,7 +341,7 @@ public partial class estimations : ContentPage
                 Grid g = (Grid)vc;
                 if(my.Parent == g)
                 {
-                    foreach (IView vi in ((Grid)g).Children)
+                    foreach (IView vi in g.Children)
                     {
                         View vc1 = (View)vi;
                         if (vc1.GetType() == typeof(MyEntry))

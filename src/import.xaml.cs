@@ -74,8 +74,8 @@ public partial class import : ContentPage
     public void ForceSettings(string szIP, string szProject, string szTimeout, string szName, string szColour, string szImage, string pin, string frontimage, string fronttext, string szTextColour, string szMaintenance, string szInspect, string szEstimate, string szAction, string szClocking, string szRota, string szAuthorise)
     {
         App.mp.m_szServer = szIP;
-        App.mp.m_nProject = (int)App.mp.Int32Parse(szProject);
-        App.mp.m_nTimeOut = (int)App.mp.Int32Parse(szTimeout);
+        App.mp.m_nProject = App.mp.Int32Parse(szProject);
+        App.mp.m_nTimeOut = App.mp.Int32Parse(szTimeout);
         Microsoft.Maui.Storage.Preferences.Default.Set<string>("IPAddress", App.mp.m_szServer);
         Microsoft.Maui.Storage.Preferences.Default.Set<string>("Project", szProject);
         Microsoft.Maui.Storage.Preferences.Default.Set<string>("TimeOut", szTimeout);

@@ -212,7 +212,7 @@ public partial class login : ContentPage
         App.mp.szAreaRows.Clear();
         List<string> ret = new List<string>();
         int num = 0;
-        var rot = ((XElement)xd.Descendants().ElementAt(0)).Descendants();
+        var rot = xd.Descendants().ElementAt(0).Descendants();
         foreach (XElement xe in rot.ToList())
         {
             if (xe.Name == "USER")
@@ -503,7 +503,7 @@ public partial class login : ContentPage
         App.mp.szAreaRows.Clear();
         List<string> ret = new List<string>();
         int num = 0;
-        var rot = ((XElement)xd.Descendants().ElementAt(0)).Descendants();
+        var rot = xd.Descendants().ElementAt(0).Descendants();
         foreach (XElement xe in rot.ToList())
         {
             if (xe.Name == "USER")

@@ -289,7 +289,7 @@ public partial class rotadisplay : ContentPage
                 szRosta = szRosta.Substring(0, nn + 14);
 
                 XDocument myDoc = XDocument.Parse(szRosta);
-                XElement pr = (XElement)myDoc.Descendants().ElementAt(0);
+                XElement pr = myDoc.Descendants().ElementAt(0);
                 foreach (XElement el in pr.Descendants())
                 {
                     if (el.Name == "ABSENCES")

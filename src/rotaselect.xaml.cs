@@ -149,7 +149,7 @@ public partial class rotaselect : ContentPage
                 szReturn = szReturn.Substring(0, nPos + 13);
 
                 XDocument xmlFile = XDocument.Parse(szReturn);
-                XElement xEle = (XElement)xmlFile.Descendants().ElementAt(0);
+                XElement xEle = xmlFile.Descendants().ElementAt(0);
                 foreach (XElement child in xEle.Descendants())
                 {
                     if (child.Name == "JOBFUNCTIONS")

@@ -315,7 +315,7 @@ namespace MaintenanceLog
                 byte[] iv = new byte[16];
                 using (MemoryStream ms = new MemoryStream(encryptedBytes))
                 using (var decryptor = aes.CreateDecryptor(aes.Key, iv))
-                using (var decryptStream = new CryptoStream((Stream)ms, decryptor, CryptoStreamMode.Read))
+                using (var decryptStream = new CryptoStream(ms, decryptor, CryptoStreamMode.Read))
                 {
                     textBytesDecrypted = new byte[encryptedBytes.Length];
                     var decryptedByteCount = decryptStream.Read(textBytesDecrypted, 0, textBytesDecrypted.Length);
