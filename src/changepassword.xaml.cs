@@ -83,9 +83,8 @@ public partial class changepassword : ContentPage
             DisplayAlert("Password", "Password must include upper case, lower case, numbers and be greater than or equal to 10 characters", "Close");
             return;
         }
-        string szURL = App.mp.szUserID;
         // The user ID and the new password are both encrypted before going into the query string.
-        App.mp.CallServerFunctionRetry("ChangePassword?ID=" + App.Encrypt(szURL) +
+        App.mp.CallServerFunctionRetry("ChangePassword?ID=" + App.Encrypt(App.mp.szUserID) +
             "&password=" + App.Encrypt(tbNew.Text),
             false, HandleReturn, true, "", false);
     }

@@ -79,11 +79,9 @@ public partial class clockingconfirm : ContentPage
 
 	public bool HandleReturn2(string szIn)
 	{
-		bool bGood = false;
-
 		HandleReturn(szIn);
 
-		if (bGood | FromTimeMo.IsEnabled | ToTimeMo.IsEnabled | FromTimeTu.IsEnabled | ToTimeTu.IsEnabled |
+		if (FromTimeMo.IsEnabled | ToTimeMo.IsEnabled | FromTimeTu.IsEnabled | ToTimeTu.IsEnabled |
             FromTimeWe.IsEnabled | ToTimeWe.IsEnabled | FromTimeTh.IsEnabled | ToTimeTh.IsEnabled |
             FromTimeFr.IsEnabled | ToTimeFr.IsEnabled | FromTimeSa.IsEnabled | ToTimeSa.IsEnabled |
             FromTimeSu.IsEnabled | ToTimeSu.IsEnabled)

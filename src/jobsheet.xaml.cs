@@ -121,9 +121,7 @@ public partial class jobsheet : ContentPage
 
         if (swJobComplete.IsToggled)
         {
-            string szEmail = "";
-
-            szObs += (m_dtl.SendMaintenanceEmails(szEmail,  "This maintenance request has been marked as complete.<br/><br/>", "Maintenance Request - Completion")) + ":::;;;";
+            szObs += (m_dtl.SendMaintenanceEmails("",  "This maintenance request has been marked as complete.<br/><br/>", "Maintenance Request - Completion")) + ":::;;;";
         }
         else
         {

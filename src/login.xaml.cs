@@ -210,7 +210,6 @@ public partial class login : ContentPage
     {
         List<string> sortBuffer = new List<string>();
         App.mp.szAreaRows.Clear();
-        List<string> ret = new List<string>();
         int num = 0;
         var rot = xd.Descendants().ElementAt(0).Descendants();
         foreach (XElement xe in rot.ToList())
@@ -501,7 +500,6 @@ public partial class login : ContentPage
     {
         List<string> sortBuffer = new List<string>();
         App.mp.szAreaRows.Clear();
-        List<string> ret = new List<string>();
         int num = 0;
         var rot = xd.Descendants().ElementAt(0).Descendants();
         foreach (XElement xe in rot.ToList())

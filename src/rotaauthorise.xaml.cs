@@ -470,12 +470,10 @@ public partial class rotaauthorise : ContentPage
             }
 
         }
-        int i = 0;
         foreach (AreaDisplay a in al)
         {
             CustomCell customCell = new CustomCell();
             slEmployees.Children.Add(customCell.CreateCustomCell(a));
-            i++;
         }
 
         slscrl.InvalidateMeasure();

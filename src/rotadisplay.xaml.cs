@@ -209,19 +209,16 @@ public partial class rotadisplay : ContentPage
                     for (int i = 0; i < jobID.Count; i++)
                         {
                             XElement sj = new XElement("SITEJOBID", "");
-                            string cacheJobID = jobID[i];
-                            string cacheSiteID = siteID[i];
-                            XElement j = new XElement("JOBID", cacheJobID);
+                            XElement j = new XElement("JOBID", jobID[i]);
                             sj.Add(j);
-                            XElement sk = new XElement("SITEID", cacheSiteID);
+                            XElement sk = new XElement("SITEID", siteID[i]);
                             sj.Add(sk);
                             shifts.Add(sj);
                         }
                     for (int i = 0; i < docID.Count; i++)
                     {
                         XElement sj = new XElement("DOCIDS", "");
-                        string cacheDocID = docID[i];
-                        XElement j = new XElement("DOCID", cacheDocID);
+                        XElement j = new XElement("DOCID", docID[i]);
                         sj.Add(j);
                         shifts.Add(sj);
                     }
@@ -400,12 +397,10 @@ public partial class rotadisplay : ContentPage
                 }
             }
 
-            int cells = 0;
             foreach (AreaDisplay a in AreaList)
             {
                 CustomCell areaImage = new CustomCell();
                 slEmployees.Children.Add(areaImage.CreateCustomCell(a));
-                cells++;
             }
 
             lblAllocated.Text = m_job + " allocated: " + n;
