@@ -133,9 +133,9 @@ public partial class actionreport : ContentPage
                                                 zz.Orientation = StackOrientation.Vertical;
                                                 zz.VerticalOptions = LayoutOptions.StartAndExpand;
 
-                                                var vertices = App.mp.getReturnedRows(c.Value);
+                                                var imageRows = App.mp.getReturnedRows(c.Value);
 
-                                                foreach (string[] v in vertices)
+                                                foreach (string[] v in imageRows)
                                                 {
                                                     string szIcon64 = v[0];
                                                     byte[] imageAsBytes = Convert.FromBase64String(szIcon64);

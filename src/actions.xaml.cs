@@ -115,7 +115,7 @@ public partial class actions : ContentPage
         {
             mainPanel.Children.Clear();
 
-            string[][] Itms = App.mp.getReturnedRows(szIn);
+            string[][] recentActions = App.mp.getReturnedRows(szIn);
 
             Grid ItemTable = new Grid()
             {
@@ -168,7 +168,7 @@ public partial class actions : ContentPage
                 {
                     Height = new GridLength(1, GridUnitType.Star)
                 });
-                Label lblMeter = new Label
+                Label lblCell = new Label
                 {
                     TextColor = Colors.Black,
                     VerticalTextAlignment = TextAlignment.Center,
@@ -189,13 +189,13 @@ public partial class actions : ContentPage
 
                 fs.Spans.Add(spn);
 
-                lblMeter.FormattedText = fs;
+                lblCell.FormattedText = fs;
 
-                ItemTable.Children.Add(lblMeter);
-                Grid.SetColumn(lblMeter, 0);
-                Grid.SetRow(lblMeter, row);
+                ItemTable.Children.Add(lblCell);
+                Grid.SetColumn(lblCell, 0);
+                Grid.SetRow(lblCell, row);
 
-                lblMeter = new Label
+                lblCell = new Label
                 {
                     TextColor = Colors.Black,
                     VerticalTextAlignment = TextAlignment.Center,
@@ -217,7 +217,7 @@ public partial class actions : ContentPage
 
                 spn.Text="Last Action: \r\n";
 
-                foreach (string[] z in Itms)
+                foreach (string[] z in recentActions)
                 {
                     if (z[2] == a[1])
                     {
@@ -237,11 +237,11 @@ public partial class actions : ContentPage
                 fs.Spans.Add(spn);
                 fs.Spans.Add(spn2);
 
-                lblMeter.FormattedText = fs;
+                lblCell.FormattedText = fs;
 
-                ItemTable.Children.Add(lblMeter);
-                Grid.SetColumn(lblMeter, 1);
-                Grid.SetRow(lblMeter, row);
+                ItemTable.Children.Add(lblCell);
+                Grid.SetColumn(lblCell, 1);
+                Grid.SetRow(lblCell, row);
 
                 MyCheckBox cbDone = new MyCheckBox();
                 cbDone.CheckedChanged += CbDone_CheckedChanged;
@@ -322,7 +322,7 @@ public partial class actions : ContentPage
     {
         if (szIn != null)
         {
-            string[][] Itms = App.mp.getReturnedRows(szIn);
+            string[][] photoRows = App.mp.getReturnedRows(szIn);
 
             Grid ItemTable = new Grid()
             {
@@ -336,7 +336,7 @@ public partial class actions : ContentPage
 
             int row = 0;
 
-            foreach (string[] a in Itms)
+            foreach (string[] a in photoRows)
             {
                 ItemTable.RowDefinitions.Add(new RowDefinition()
                 {

@@ -35,14 +35,14 @@ public partial class changepassword : ContentPage
     {
         if (pass == null || pass.Length < 10)
             return false;
-        bool lower = false;
+        bool digit = false;
         // This loop looks for an ASCII digit.
         foreach (char c in pass)
         {
            if (c >= '0' && c <= '9') 
-                lower = true;
+                digit = true;
         }
-        if (!lower)
+        if (!digit)
             return false;
         bool upper = false;
         foreach (char c in pass)
@@ -52,14 +52,14 @@ public partial class changepassword : ContentPage
         }
         if (!upper)
             return false;
-        bool number = false;
+        bool lower = false;
         // This loop looks for an ASCII lower-case letter.
         foreach (char c in pass)
         {
             if (c >= 'a' && c <= 'z')
-                number = true;
+                lower = true;
         }
-        if (!number)
+        if (!lower)
             return false;
         return true;
     }

@@ -104,7 +104,7 @@ public partial class clockingconfirm : ContentPage
 
 			DateTime dtValid = new DateTime(1900, 1, 1);
 
-			DateTime dtLastOut = new DateTime(1900, 1, 1);
+			DateTime dtLastIn = new DateTime(1900, 1, 1);
 
 			for (int i = 0; i < 7; i++)
 			{
@@ -483,14 +483,14 @@ public partial class clockingconfirm : ContentPage
                                 bIn = false;
                             }
                         }
-						dtLastOut = new DateTime(now.AddDays(i).Year, now.AddDays(i).Month, now.AddDays(i).Day, dtTest.Hour, dtTest.Minute, 0);
+						dtLastIn = new DateTime(now.AddDays(i).Year, now.AddDays(i).Month, now.AddDays(i).Day, dtTest.Hour, dtTest.Minute, 0);
 					}
 
 					if (dtTest.Date == now.AddDays(i).Date)
 					{
 						DateTime dtDay = new DateTime(now.AddDays(i).Year, now.AddDays(i).Month, now.AddDays(i).Day, dtTest.Hour, dtTest.Minute, 0);
 
-						if (dtLastOut != dtDay)
+						if (dtLastIn != dtDay)
 						{
 							if (i == 0)
 							{

@@ -192,14 +192,14 @@ namespace MaintenanceLog.Views
                 // Read the content. 
                 string responseFromServer = reader.ReadToEnd();
 
-                string decryptedResponse = "";
+                string responseData = "";
                 int posMarker1 = responseFromServer.IndexOf(";;;", 0);
                 if (posMarker1 != -1)
                 {
                     int posMarker2 = responseFromServer.IndexOf(";;;", posMarker1 + 3);
 
                     if (posMarker2 != -1)
-                        decryptedResponse = responseFromServer.Substring(posMarker1 + 3, posMarker2 - posMarker1 - 3);
+                        responseData = responseFromServer.Substring(posMarker1 + 3, posMarker2 - posMarker1 - 3);
                     else
                     {
                         //Clean up the streams and the response.
@@ -244,9 +244,9 @@ namespace MaintenanceLog.Views
                     return;
                 }
 
-                string ret = decryptedResponse;
+                string ret = responseData;
                 if (bDecrypt)
-                    ret = App.mp.Decrypt(decryptedResponse);
+                    ret = App.mp.Decrypt(responseData);
 
                 HandleOutput(ret);
 

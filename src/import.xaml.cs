@@ -143,14 +143,14 @@ public partial class import : ContentPage
             {
                 string url = "http://" + Preferences.Default.Get("RegistrationServer", "ftp1.sytavan.co.uk") + "/RegistrationService/Customer.asmx/GetTabletSetupEx?ID=" + szCode;
                 int pos = url.IndexOf('?');
-                string parameterString = url;
+                string requestUrl = url;
                 string reqParams = "";
                 if (pos != -1)
                 {
-                    parameterString = url.Substring(0, pos);
+                    requestUrl = url.Substring(0, pos);
                     reqParams = url.Substring(pos + 1, url.Length - pos - 1);
                 }
-                WebRequest request = WebRequest.Create(parameterString);
+                WebRequest request = WebRequest.Create(requestUrl);
                 request.ContentType = "application/x-www-form-urlencoded";
                 request.Method = "POST";
                 byte[] requestBytes = App.mp.StringToAscii(reqParams);

@@ -12,16 +12,16 @@ public partial class inspectionphoto : ContentPage
     public List<MemoryStream> files = new List<MemoryStream>();
     public List<savedItems> sis = new List<savedItems>();
     bool m_bOffline;
-    inspectiondetail m_act;
-    string[][] szInspectionRows;
+    inspectiondetail m_detail;
+    string[][] szPhotoRows;
     int m_ID;
     int m_nClosed;
     int m_nSaving; // replies still to come
 
-    public inspectionphoto(bool bOffline, inspectiondetail act, int ID, int nClosed)
+    public inspectionphoto(bool bOffline, inspectiondetail detail, int ID, int nClosed)
 	{
         m_bOffline = bOffline;
-        m_act = act;
+        m_detail = detail;
         m_ID = ID;
         m_nClosed = nClosed;
 		InitializeComponent();
@@ -45,8 +45,8 @@ public partial class inspectionphoto : ContentPage
         sis.Clear();
         if (szIn != null)
         {
-            szInspectionRows = App.mp.getReturnedRows(szIn);
-            foreach (String[] sa in szInspectionRows)
+            szPhotoRows = App.mp.getReturnedRows(szIn);
+            foreach (String[] sa in szPhotoRows)
             {
                 savedItems si = new savedItems();
                 // Each returned row is read as column 0 holding the ID and column 1 holding a

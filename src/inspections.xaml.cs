@@ -169,15 +169,15 @@ public partial class inspections : ContentPage
         // When off-line, the request is queued on the device instead of being sent.
         if (m_bOffline)
         {
-            String szPreferenceName = "";
+            String szData = "";
             if (Preferences.ContainsKey("SaveInspection"))
             {
-                szPreferenceName = Preferences.Default.Get<String>("SaveInspection", "");
+                szData = Preferences.Default.Get<String>("SaveInspection", "");
             }
             // The off-line queue is one preference string of request URLs, each followed by "%%%".
             // For example, two saved inspections give "url1%%%url2%%%".
-            szPreferenceName = szPreferenceName + n + "%%%";
-            Preferences.Default.Set<String>("SaveInspection", szPreferenceName);
+            szData = szData + n + "%%%";
+            Preferences.Default.Set<String>("SaveInspection", szData);
             DisplayAlert("Inspection", "Off-line Inspection Saved", "OK");
         }
         else
@@ -368,7 +368,7 @@ public partial class inspections : ContentPage
         return true;
     }
 
-    private void Details(int evalID, int nClose)
+    private void Details(int nSaveID, int nClose)
     {
         // Uses the same guard as Refresh, so there is no navigation without a loaded list and a
         // selection.
@@ -376,7 +376,7 @@ public partial class inspections : ContentPage
         {
             this.Navigation.PushAsync(new Views.inspectiondetail(m_szID, lblSite.Text,
                 szInspectionRows[cbInspections.SelectedIndex][0], szInspectionRows[cbInspections.SelectedIndex][1],
-                evalID.ToString(), m_bOffline, this, nClose));
+                nSaveID.ToString(), m_bOffline, this, nClose));
         }
     }
 }

@@ -35,10 +35,10 @@ public partial class photo : ContentPage
         Microsoft.Maui.Graphics.IImage image = PlatformImage.FromStream(stream);
         if (image != null)
         {
-            Stream resizedStream = image.AsStream(Microsoft.Maui.Graphics.ImageFormat.Bmp);
+            Stream bmpStream = image.AsStream(Microsoft.Maui.Graphics.ImageFormat.Bmp);
             // The bitmap stream is shrunk to the 500 limit and stored as bytes for the caller's
             // list.
-            byte[] photo_data = await ImageResizer.Downsize(resizedStream, 500);
+            byte[] photo_data = await ImageResizer.Downsize(bmpStream, 500);
             MemoryStream memory = new MemoryStream(photo_data);
             m_img.Source = ImageSource.FromStream(() => memory);
             m_mst.Add(memory);

@@ -33,18 +33,18 @@ public partial class rotaselect : ContentPage
             string saveString = Preferences.Default.Get<string>("AddRota", "");
             int delimeter2 = 0;
             int oldDelimeter2 = 0;
-            List<string> Jobs = new List<string>();
+            List<string> commands = new List<string>();
             while ((delimeter2 = saveString.IndexOf(";;;", oldDelimeter2)) != -1)
             {
-                Jobs.Add(saveString.Substring(oldDelimeter2, delimeter2 - oldDelimeter2));
+                commands.Add(saveString.Substring(oldDelimeter2, delimeter2 - oldDelimeter2));
                 oldDelimeter2 = delimeter2+3;
             }
             // The queue is emptied before the commands are sent; a send that fails again is queued
             // again by CallServerFunctionRetry.
             Preferences.Default.Set("AddRota", "");
-            foreach (string APCommand in Jobs)
+            foreach (string command in commands)
             {
-                App.mp.CallServerFunctionRetry(APCommand, false, HandleSave, true, null);
+                App.mp.CallServerFunctionRetry(command, false, HandleSave, true, null);
             }
         }
 

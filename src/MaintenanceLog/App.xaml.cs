@@ -349,13 +349,13 @@ namespace MaintenanceLog
                     data_bytes[n] = 0;
                 }
 
-                String iv = "YOUR-32-CHARACTER-AES-KEY-HERE!!";
+                String enc_key = "YOUR-32-CHARACTER-AES-KEY-HERE!!";
                 byte[] encryptedBytes;
                 using (Aes aes = Aes.Create())
                 {
                     aes.Mode = CipherMode.ECB;
                     aes.Padding = PaddingMode.Zeros;
-                    aes.Key = Encoding.UTF8.GetBytes(iv);
+                    aes.Key = Encoding.UTF8.GetBytes(enc_key);
                     ICryptoTransform transform = aes.CreateEncryptor(aes.Key, aes.IV);
 
                     using (MemoryStream ms = new MemoryStream())
