@@ -32,12 +32,12 @@ public partial class actionnotes : ContentPage
                 {
                     Byte[] bt = Convert.FromBase64String(ar);
 
-                    Image asc = new Image();
+                    Image img = new Image();
                     // The factory makes a fresh stream over the decoded bytes on each call, so the
                     // image can be loaded more than once without reading a stream that is already
                     // at its end.
-                    asc.Source = ImageSource.FromStream(() => new MemoryStream(bt));
-                    PadPhoto.Children.Add(asc);
+                    img.Source = ImageSource.FromStream(() => new MemoryStream(bt));
+                    PadPhoto.Children.Add(img);
                     files.Add(new MemoryStream(bt)); // kept with the photos taken now when the item is saved again
                     myscroll.InvalidateMeasure();
                 }
@@ -88,13 +88,13 @@ public partial class actionnotes : ContentPage
 
     async void Photo_Tapped(System.Object sender, System.EventArgs e)
     {
-        Image gc = new Image();
+        Image img = new Image();
 
         // The photo page gets the empty Image and the shared stream list, and fills them before it
         // returns. Only then is the image shown here.
-        await Navigation.PushAsync(new photo(gc, files));
+        await Navigation.PushAsync(new photo(img, files));
 
-        PadPhoto.Children.Add(gc);
+        PadPhoto.Children.Add(img);
         myscroll.InvalidateMeasure();
     }
 

@@ -336,9 +336,9 @@ public partial class details : ContentPage
                 szSQL += szCols[n] + ":::" + szVals[n] + ";;;";
             }
 
-            String xxx = "";
-            xxx += "AddMaintenanceEx?szSQL=" + App.Encrypt(szSQL);
-            xxx += SendMaintenanceEmails("", "A maintenance request has been created:<br/><br/>", "Maintenance Request") + ":::" + ";;;";
+            String szRequest = "";
+            szRequest += "AddMaintenanceEx?szSQL=" + App.Encrypt(szSQL);
+            szRequest += SendMaintenanceEmails("", "A maintenance request has been created:<br/><br/>", "Maintenance Request") + ":::" + ";;;";
 
             if (m_bOffline == true)
             {
@@ -349,13 +349,13 @@ public partial class details : ContentPage
                     szEXIST = Preferences.Default.Get("AddIncident", "");
                 }
 
-                szEXIST += xxx;
+                szEXIST += szRequest;
 
                 Preferences.Set("AddIncident", szEXIST);
             }
             else
             {
-                App.mp.CallServerFunctionRetry(xxx, false, HandleSave, false, null, m_bOffline);
+                App.mp.CallServerFunctionRetry(szRequest, false, HandleSave, false, null, m_bOffline);
             }
             return (true);
         }
@@ -377,43 +377,43 @@ public partial class details : ContentPage
     }
     public String MaintenanceEmail(String szComment)
     {
-        String xxx = szComment + "<table>";
-        xxx += "<tr>";
-        xxx += "<td>ID:" + "</td>";
-        xxx += "<td>" + "%%%" + "</td>";
-        xxx += "</tr>";
-        xxx += "<tr>";
-        xxx += "<td>Name of Service:" + "</td>";
-        xxx += "<td>" + szVals[4] + "</td>";
-        xxx += "</tr>";
-        xxx += "<tr>";
-        xxx += "<td>Location:" + "</td>";
-        xxx += "<td>" + szVals[3] + "</td>";
-        xxx += "</tr>";
-        xxx += "<tr>";
-        xxx += "<td>CQC Requirement:" + "</td>";
+        String szHtml = szComment + "<table>";
+        szHtml += "<tr>";
+        szHtml += "<td>ID:" + "</td>";
+        szHtml += "<td>" + "%%%" + "</td>";
+        szHtml += "</tr>";
+        szHtml += "<tr>";
+        szHtml += "<td>Name of Service:" + "</td>";
+        szHtml += "<td>" + szVals[4] + "</td>";
+        szHtml += "</tr>";
+        szHtml += "<tr>";
+        szHtml += "<td>Location:" + "</td>";
+        szHtml += "<td>" + szVals[3] + "</td>";
+        szHtml += "</tr>";
+        szHtml += "<tr>";
+        szHtml += "<td>CQC Requirement:" + "</td>";
         String szAns = "No";
         if (szVals[6] == "1")
         {
             szAns = "Yes";
         }
-        xxx += "<td>" + szAns + "</td>";
-        xxx += "</tr>";
-        xxx += "<tr>";
-        xxx += "<td>Reporting Staff:" + "</td>";
-        xxx += "<td>" + m_szStaff + "</td>";
-        xxx += "</tr>";
-        xxx += "<tr>";
-        xxx += "<td>Date / Time:" + "</td>";
-        xxx += "<td>" + m_szDate + "</td>";
-        xxx += "</tr>";
-        xxx += "<tr>";
-        xxx += "<td>Description of Request:" + "</td>";
-        xxx += "<td>" + tbDescription.Text + "</td>";
-        xxx += "</tr>";
-        xxx += "</table>";
+        szHtml += "<td>" + szAns + "</td>";
+        szHtml += "</tr>";
+        szHtml += "<tr>";
+        szHtml += "<td>Reporting Staff:" + "</td>";
+        szHtml += "<td>" + m_szStaff + "</td>";
+        szHtml += "</tr>";
+        szHtml += "<tr>";
+        szHtml += "<td>Date / Time:" + "</td>";
+        szHtml += "<td>" + m_szDate + "</td>";
+        szHtml += "</tr>";
+        szHtml += "<tr>";
+        szHtml += "<td>Description of Request:" + "</td>";
+        szHtml += "<td>" + tbDescription.Text + "</td>";
+        szHtml += "</tr>";
+        szHtml += "</table>";
 
-        return (xxx);
+        return (szHtml);
 
     }
     public String SendMaintenanceEmails(String info, String comment, String subject)
@@ -455,17 +455,17 @@ public partial class details : ContentPage
     public String SendEmail(List<EmailQueue> eql)
     {
         String szRVal = "";
-        String xxx = "";
+        String szParams = "";
         foreach (EmailQueue eq in eql)
         {
-            xxx = "";
-            xxx += "EmailQueueDate:::" + eq.Date.ToString("yyyy-MM-dd HH:mm:ss") + ";;;";
-            xxx += "EmailQueueTo:::" + eq.To + ";;;";
-            xxx += "EmailQueueSubject:::" + eq.Subject + ";;;";
-            xxx += "EmailQueueBody:::" + eq.Body + ";;;";
-            xxx += "EmailQueueStatus:::" + eq.Status + ";;;";
+            szParams = "";
+            szParams += "EmailQueueDate:::" + eq.Date.ToString("yyyy-MM-dd HH:mm:ss") + ";;;";
+            szParams += "EmailQueueTo:::" + eq.To + ";;;";
+            szParams += "EmailQueueSubject:::" + eq.Subject + ";;;";
+            szParams += "EmailQueueBody:::" + eq.Body + ";;;";
+            szParams += "EmailQueueStatus:::" + eq.Status + ";;;";
 
-            szRVal += ":::" + "60119" + "szSQL=" + App.Encrypt(xxx);
+            szRVal += ":::" + "60119" + "szSQL=" + App.Encrypt(szParams);
         }
         return(szRVal);
     }

@@ -127,20 +127,20 @@ public partial class estimationpage : ContentPage
                         String szItem = tRow[i];
                         if (szItem.Trim() != "")
                         {
-                            var name = new Span();
-                            name.TextColor = Colors.Black;
+                            var spn = new Span();
+                            spn.TextColor = Colors.Black;
                             if (i == 1 || szItem.Trim() == "Address" || szItem.Trim() == "Contact" || szItem.Trim() == "Notes")
                             {
-                                name.FontAttributes = FontAttributes.Bold;
-                                name.FontSize = 16;
+                                spn.FontAttributes = FontAttributes.Bold;
+                                spn.FontSize = 16;
                             }
                             else
                             {
-                                name.FontAttributes = FontAttributes.None;
-                                name.FontSize = 12;
+                                spn.FontAttributes = FontAttributes.None;
+                                spn.FontSize = 12;
                             }
-                            name.Text = szItem + "\r\n";
-                            formattedString.Spans.Add(name);
+                            spn.Text = szItem + "\r\n";
+                            formattedString.Spans.Add(spn);
                         }
                     }
                 }

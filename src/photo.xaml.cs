@@ -48,12 +48,12 @@ public partial class photo : ContentPage
 
     public void cameraRestart()
     {
-        int cod = 0;
+        int nCamera = 0;
         // Index 0 is used; with no cameras this drops to -1 and nothing is started.
-        if (cameraView.Cameras.Count <= cod) {cod = cameraView.Cameras.Count - 1;}
-        if (cod >= 0)
+        if (cameraView.Cameras.Count <= nCamera) {nCamera = cameraView.Cameras.Count - 1;}
+        if (nCamera >= 0)
         {
-            cameraView.Camera = cameraView.Cameras[cod];
+            cameraView.Camera = cameraView.Cameras[nCamera];
             var mainDisplayInfo = DeviceDisplay.MainDisplayInfo;
             // Pixels divided by density give device-independent units, e.g. 1080 px at density
             // 2.625 is about 411.

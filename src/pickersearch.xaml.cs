@@ -17,9 +17,9 @@ public partial class pickersearch : ContentPage
 
         // Copies the source picker's items into this page's own picker, so stepping and searching
         // leave the caller's selection alone until Select is tapped.
-        foreach (var fuck in m_cbIn.Items)
+        foreach (var szItem in m_cbIn.Items)
         {
-          cbPick.Items.Add(fuck);
+          cbPick.Items.Add(szItem);
         }
         cbPick.SelectedIndex = m_cbIn.SelectedIndex;
     }    
@@ -71,11 +71,11 @@ public partial class pickersearch : ContentPage
     private void tbID_TextChanged(object sender, TextChangedEventArgs e)
     {
         int index = 0;
-        foreach (var fred in cbPick.Items) 
+        foreach (var szItem in cbPick.Items) 
         {
             // Case-insensitive substring match; the first item containing the typed text wins.
             // Empty text matches item 0.
-            if (fred.ToLower().IndexOf(tbID.Text.ToLower()) != -1)
+            if (szItem.ToLower().IndexOf(tbID.Text.ToLower()) != -1)
             {
                 cbPick.SelectedIndex = index;
                 break;

@@ -823,17 +823,17 @@ public partial class rotaauthorise : ContentPage
             selectedText.Text = thr.ToString("00") + ":" + tmin.ToString("00");
             slStart.Children.Add(selectedText);
 
-            TapGestureRecognizer sybtapGestureRecognizer = new TapGestureRecognizer();
+            TapGestureRecognizer startTapGestureRecognizer = new TapGestureRecognizer();
             // The highlighted (LightGray) time label is the one the +/- buttons change. Tapping a
             // label highlights it and clears its partner. At creation the end label starts
             // highlighted.
-            sybtapGestureRecognizer.Tapped += (s, e) =>
+            startTapGestureRecognizer.Tapped += (s, e) =>
         {
             MyShiftLabel msl = (MyShiftLabel)s;
             msl.BackgroundColor = Colors.LightGray;
             msl.other.BackgroundColor = Colors.White;
             };
-            selectedText.GestureRecognizers.Add(sybtapGestureRecognizer);
+            selectedText.GestureRecognizers.Add(startTapGestureRecognizer);
 
             StackLayout slEnd = new StackLayout();
             slEnd.Orientation = StackOrientation.Vertical;
@@ -867,14 +867,14 @@ public partial class rotaauthorise : ContentPage
             selectedText.other = selectedText2;
             selectedText2.other = selectedText;
 
-            TapGestureRecognizer sybtapGestureRecognizer2 = new TapGestureRecognizer();
-            sybtapGestureRecognizer2.Tapped += (s, e) =>
+            TapGestureRecognizer endTapGestureRecognizer = new TapGestureRecognizer();
+            endTapGestureRecognizer.Tapped += (s, e) =>
         {
             MyShiftLabel msl = (MyShiftLabel)s;
             msl.BackgroundColor = Colors.LightGray;
             msl.other.BackgroundColor = Colors.White;
             };
-            selectedText2.GestureRecognizers.Add(sybtapGestureRecognizer2);
+            selectedText2.GestureRecognizers.Add(endTapGestureRecognizer);
 
             StackLayout slButtons2 = new StackLayout();
             slButtons2.Orientation = StackOrientation.Vertical;

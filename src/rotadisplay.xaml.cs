@@ -399,8 +399,8 @@ public partial class rotadisplay : ContentPage
 
             foreach (AreaDisplay a in AreaList)
             {
-                CustomCell areaImage = new CustomCell();
-                slEmployees.Children.Add(areaImage.CreateCustomCell(a));
+                CustomCell customCell = new CustomCell();
+                slEmployees.Children.Add(customCell.CreateCustomCell(a));
             }
 
             lblAllocated.Text = m_job + " allocated: " + n;
