@@ -332,7 +332,7 @@ public partial class authorisation : ContentPage
             nameText.VerticalTextAlignment = Microsoft.Maui.TextAlignment.Center;
             nameText.HorizontalTextAlignment = Microsoft.Maui.TextAlignment.Center;
 
-            nameText.TextColor = Color.FromHex("#000000");
+            nameText.TextColor = Colors.Black;
             nameText.SetBinding(Label.TextProperty, "Name");
 
             Microsoft.Maui.Controls.Grid grid;
